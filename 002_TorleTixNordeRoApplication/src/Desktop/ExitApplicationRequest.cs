@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace TorleTix.NordeRo.Application.Desktop;
+
+/// <summary>
+/// Закрыть приложение
+/// </summary>
+public sealed record ExitApplicationRequest : IRequest;

@@ -1,0 +1,245 @@
+using System.Text.Json;
+using TorleTix.NordeRo.Application.Desktop;
+using TorleTix.NordeRo.Application.Plugins;
+using TorleTix.NordeRo.Application.Plugins.Dtos;
+using TorleTix.NordeRo.Domain.ModifiableApplications;
+using TorleTix.NordeRo.Domain.Plugins;
+
+namespace TorleTix.NordeRo.Persistence.Plugins;
+
+/// <summary>
+/// Keeps one JSON record file per application group under the data directory, listing each
+/// installed plugin with its version, files and folders.
+/// </summary>
+public class LocalPluginRepository : ILocalPluginRepository
+{
+    private readonly IAppPaths appPaths;
+    private readonly JsonSerializerOptions serializerOptions;
+
+    /// <summary>
+    /// The same file name is used inside every group's directory.
+    /// </summary>
+    private const string FILE_NAME = "__.dat";
+
+    public LocalPluginRepository(IAppPaths appPaths, JsonSerializerOptions serializerOptions)
+    {
+        this.appPaths = appPaths;
+        this.serializerOptions = serializerOptions;
+    }
+
+    /// <summary>
+    /// Results are concatenated in the order of the given ids; a group with no record adds nothing.
+    /// </summary>
+    public async Task<List<LocalPluginDataDto>> GetAsync(
+        List<ModifiableApplicationGroupId> ids,
+        CancellationToken cancellationToken = default)
+    {
+        var datas = new List<LocalPluginDataDto>();
+        foreach (var id in ids)
+        {
+            List<LocalPluginDataDto> data = await GetAsync(id, cancellationToken);
+            datas.AddRange(data);
+        }
+
+        return datas;
+    }
+
+    /// <summary>
+    /// Acts as an upsert: an existing entry for the plugin is replaced in place, keeping its
+    /// position, otherwise one is appended.
+    /// </summary>
+    public async Task<LocalPluginDataDto> AddAsync(
+        ModifiableApplicationGroupId applicationGroupId,
+        PluginId pluginId,
+        PluginVersionId pluginVersionId,
+        List<string> installedFiles,
+        List<string> installedFolders,
+        CancellationToken cancellationToken = default)
+    {
+        // Reading first also creates the group directory and an empty file when missing, so the
+        // write below has a target directory.
+        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+        var localPluginDataDto = new LocalPluginDataDto
+        {
+            Id = pluginId,
+            VersionId = pluginVersionId,
+            InstalledFiles = installedFiles,
+            InstalledFolders = installedFolders,
+        };
+        
+        LocalPluginDataDto? localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId);
+        if (localPluginDataDtoLocal == null)
+        {
+            objects.Add(localPluginDataDto);
+        }
+        else
+        {
+            int index = objects.IndexOf(localPluginDataDtoLocal);
+            objects[index] = localPluginDataDto;
+        }
+        
+        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+
+        // The whole list is rewritten each time; concurrent calls for the same group can overwrite
+        // each other's changes.
+        await File.WriteAllTextAsync(path, json, cancellationToken);
+        
+        return localPluginDataDto;
+    }
+
+    public async Task<LocalPluginDataDto> UpdateAsync(
+        ModifiableApplicationGroupId applicationGroupId,
+        PluginId pluginId,
+        PluginVersionId pluginVersionId,
+        List<string> installedFiles,
+        List<string> installedFolders,
+        CancellationToken cancellationToken = default)
+    {
+        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+        // First throws InvalidOperationException when the plugin has no entry, unlike
+        // UpdateFilesAsync, which throws KeyNotFoundException.
+        LocalPluginDataDto localPluginDataDtoLocal = objects.First(local => local.Id == pluginId);
+        int index = objects.IndexOf(localPluginDataDtoLocal);
+        var localPluginDataDto = new LocalPluginDataDto
+        {
+            Id = pluginId,
+            VersionId = pluginVersionId,
+            InstalledFiles = installedFiles,
+            InstalledFolders = installedFolders,
+        };
+        objects[index] = localPluginDataDto;
+        
+        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+        
+        await File.WriteAllTextAsync(path, json, cancellationToken);
+        
+        return localPluginDataDto;
+    }
+
+    /// <summary>
+    /// Replaces only the file and folder lists and keeps the recorded version.
+    /// </summary>
+    public async Task<LocalPluginDataDto> UpdateFilesAsync(
+        ModifiableApplicationGroupId applicationGroupId,
+        PluginId pluginId,
+        List<string> installedFiles,
+        List<string> installedFolders,
+        CancellationToken cancellationToken = default)
+    {
+        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+        LocalPluginDataDto localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId)
+                                                    ?? throw new KeyNotFoundException(
+                                                        $"Plugin '{pluginId}' is not installed for application group '{applicationGroupId}'.");
+
+        int index = objects.IndexOf(localPluginDataDtoLocal);
+        var localPluginDataDto = new LocalPluginDataDto
+        {
+            Id = pluginId,
+            VersionId = localPluginDataDtoLocal.VersionId,
+            InstalledFiles = installedFiles,
+            InstalledFolders = installedFolders,
+        };
+        objects[index] = localPluginDataDto;
+        
+        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+        
+        await File.WriteAllTextAsync(path, json, cancellationToken);
+        
+        return localPluginDataDto;
+    }
+
+    public async Task RemoveAsync(ModifiableApplicationGroupId applicationGroupId,
+        PluginId pluginId,
+        CancellationToken cancellationToken = default)
+    {
+        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+        // Removing an absent plugin still rewrites the file unchanged.
+        objects.RemoveAll(x => x.Id == pluginId);
+        
+        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+        
+        await File.WriteAllTextAsync(path, json, cancellationToken);
+    }
+
+    /// <summary>
+    /// A missing group directory means no record yet: it is created and an empty list is returned
+    /// without touching any file.
+    /// </summary>
+    private async Task<List<LocalPluginDataDto>> GetAsync(
+        ModifiableApplicationGroupId id,
+        CancellationToken cancellationToken = default)
+    {
+        string directoryPath = Path.Combine(this.appPaths.DataDirectory, id.Value.ToString());
+        if (!Directory.Exists(directoryPath))
+        {
+            Directory.CreateDirectory(directoryPath);
+            return new List<LocalPluginDataDto>();
+        }
+
+        string filePath = Path.Combine(directoryPath, FILE_NAME);
+        return await ReadFileAsync(filePath, cancellationToken);
+    }
+
+    private async Task<List<LocalPluginDataDto>> ReadFileAsync(string filePath, CancellationToken cancellationToken)
+    {
+        // A missing file is written as an empty JSON list so that later reads find a valid file.
+        if (!File.Exists(filePath))
+        {
+            await CreateEmptyFileAsync(filePath, cancellationToken);
+            return new List<LocalPluginDataDto>();
+        }
+
+        try
+        {
+            string jsonString = await File.ReadAllTextAsync(filePath, cancellationToken);
+            var objects = JsonSerializer.Deserialize<List<LocalPluginDataDto>>(jsonString, this.serializerOptions);
+            return objects ?? new List<LocalPluginDataDto>();
+        }
+        catch (JsonException)
+        {
+            string backupPath = GetUniqueFileName(filePath);
+            File.Move(filePath, backupPath);
+            await CreateEmptyFileAsync(filePath, cancellationToken);
+
+            return new List<LocalPluginDataDto>();
+        }
+    }
+    
+    /// <summary>
+    /// Returns the first free "namebackup (n).ext" path beside the original, counting up from 1;
+    /// with no extension the name ends at the closing parenthesis.
+    /// </summary>
+    internal static string GetUniqueFileName(string originalFilePath)
+    {
+        string directory = Path.GetDirectoryName(originalFilePath)
+                           ?? throw new InvalidOperationException("Не удалось определить директорию файла.");
+
+        string nameWithoutExtension = Path.GetFileNameWithoutExtension(originalFilePath);
+        string extension = Path.GetExtension(originalFilePath);
+
+        int index = 1;
+        while (true)
+        {
+            string newFileName = $"{nameWithoutExtension}backup ({index}){extension}";
+            string fullPath = Path.Combine(directory, newFileName);
+
+            if (!File.Exists(fullPath))
+            {
+                return fullPath;
+            }
+
+            index++;
+        }
+    }
+
+    private async Task CreateEmptyFileAsync(string filePath, CancellationToken cancellationToken)
+    {
+        // Serializes an empty list, so the file holds valid JSON the reader accepts.
+        string json = JsonSerializer.Serialize(new List<LocalPluginDataDto>(), this.serializerOptions);
+        await File.WriteAllTextAsync(filePath, json, cancellationToken);
+    }
+}

@@ -1,0 +1,9 @@
+using TorleTix.NordeRo.Domain.Entities;
+
+namespace TorleTix.NordeRo.ViewModels.Common
+{
+    /// <summary>
+    /// Details defaults to null; equality compares both Message and Details.
+    /// </summary>
+    public sealed record SettingsViewModel(string Message, string? Details = null);
+}
