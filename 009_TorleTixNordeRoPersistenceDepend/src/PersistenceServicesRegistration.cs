@@ -49,6 +49,13 @@ public static class PersistenceServicesRegistration
                 $"Api:{nameof(ApiEndpoints.ArtefactEndpoint)} is required.")
             .ValidateOnStart();
 
+        // The sign-in and licence clients live in Licensing, which cannot read these options, so
+        // their absolute addresses are set here from the same section.
+        var api = configuration.GetRequiredSection("Api");
+        var apiBaseAddress = new Uri(api[nameof(ApiEndpoints.BaseAddress)]!.TrimEnd('/') + "/");
+        LicensingEndpoints.Authentication = new Uri(apiBaseAddress, api["AuthenticationEndpoint"]!.Trim('/') + "/");
+        LicensingEndpoints.License = new Uri(apiBaseAddress, api[nameof(ApiEndpoints.LicenseEndpoint)]!.Trim('/') + "/");
+
         // One shared serializer setup: camelCase names, indented output, and
         // ModifiableApplicationId written through its Guid value.
         services.AddSingleton(_ => new JsonSerializerOptions

@@ -1,0 +1,3 @@
+namespace TorleTix.NordeRo.Licensing.Authentication;
+
+public sealed record AuthenticationCredentials(string UserName, string Password);
