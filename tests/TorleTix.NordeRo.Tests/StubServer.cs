@@ -15,11 +15,20 @@ public static class StubServer
     {
         var app = ApiServerHost.Build(["--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning"]);
         app.StartAsync().GetAwaiter().GetResult();
-        var address = app.Urls.First();
-        LicensingEndpoints.Authentication = new Uri(address + "/auth/");
-        LicensingEndpoints.License = new Uri(address + "/licenses/");
-        return address;
+        return app.Urls.First();
     });
 
-    public static string Address => Started.Value;
+    /// <summary>
+    /// The server's address. The sign-in and licence clients are pointed at it each time, since a
+    /// composition with another API address moves them.
+    /// </summary>
+    public static string Address
+    {
+        get
+        {
+            LicensingEndpoints.Authentication = new Uri(Started.Value + "/auth/");
+            LicensingEndpoints.License = new Uri(Started.Value + "/licenses/");
+            return Started.Value;
+        }
+    }
 }

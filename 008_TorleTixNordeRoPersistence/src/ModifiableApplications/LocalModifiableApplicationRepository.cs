@@ -20,7 +20,7 @@ public class LocalModifiableApplicationRepository : ILocalModifiableApplicationR
         _serializerOptions = serializerOptions;
     }
 
-    private string _fullPath => _appPaths.DataDirectory + @"\modifiable_applications.dat";
+    private string _fullPath => Path.Combine(_appPaths.DataDirectory, "modifiable_applications.dat");
 
     public async Task<IReadOnlyCollection<ModifiableApplication>> GetAsync(CancellationToken ct)
     {

@@ -3,8 +3,14 @@ using TorleTix.NordeRo.Domain.Plugins;
 
 namespace TorleTix.NordeRo.Application.ProductGroups.Dtos;
 
+/// <summary>
+/// Represents a product group returned by endpoint
+/// </summary>
 public class RemoteProductGroupDto
 {
+    /// <summary>
+    /// Identifier of the group.
+    /// </summary>
     public required ProductGroupId Id { get; init; }
     public required string Name { get; init; }
     public required decimal Price { get; init; }

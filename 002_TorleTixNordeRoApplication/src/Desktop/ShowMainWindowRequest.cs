@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace TorleTix.NordeRo.Application.Desktop;
+
+/// <summary>
+/// Показать главное окно
+/// </summary>
+public sealed record ShowMainWindowRequest : IRequest;
