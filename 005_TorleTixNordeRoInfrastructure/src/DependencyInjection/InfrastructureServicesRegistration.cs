@@ -1,4 +1,5 @@
 using TorleTix.NordeRo.Application.Desktop;
+using TorleTix.NordeRo.Application.Desktop.Updates;
 using TorleTix.NordeRo.Application.ModifiableApplications;
 using TorleTix.NordeRo.Application.Plugins.Installation;
 using TorleTix.NordeRo.Application.Plugins.Monitoring;
@@ -31,6 +32,7 @@ public static class InfrastructureServicesRegistration
         services.AddSingleton<ISingleInstanceService, SingleInstanceService>();
         services.AddSingleton<ISupportDiagnosticsService, SupportDiagnosticsService>();
         services.AddSingleton<IWindowsStartupService, WindowsStartupService>();
+        services.AddSingleton<IUpdateSettingsService, UpdateSettingsService>();
 
         // The release feed comes from "Updates:FeedUrl"; without it a local "Releases" folder beside
         // the program is used. Program.Main sets the process-wide locator through VelopackApp; where
