@@ -1,4 +1,4 @@
-using Constants;
+using static TorleTix.UI.Constants;
 
 using TorleTix.UI.Extensions;
 

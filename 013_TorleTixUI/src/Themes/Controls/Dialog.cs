@@ -7,7 +7,7 @@ using TorleTix.UI.Common.Enums;
 using TorleTix.UI.Common.Events.RoutedEvents;
 using TorleTix.UI.Converters;
 using TorleTix.UI.Extensions;
-using TorleTix.UI.Themes.Constants;
+using static TorleTix.UI.Constants;
 
 namespace TorleTix.UI.Themes.Controls;
 

@@ -3,9 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using TorleTix.UI.Extensions;
-using Localization = TorleTix.UI.Resources.Localization;
 
 namespace TorleTix.UI.Themes.Controls;
+
+using Localization = TorleTix.UI.Resources.Localization;
 
 /// <summary>
 /// Shows the message, type name and formatted stack trace of one exception. A context menu copies

@@ -16,7 +16,7 @@ public class MinimalWindow : BaseWindow
 
     public static readonly DependencyProperty IsHideTopBarProperty =
         DependencyProperty.Register(nameof(IsHideTopBar),
-            typeof(bool), typeof(BaseWindow));
+            typeof(bool), typeof(MinimalWindow));
 
     public bool IsHideTopBar
     {

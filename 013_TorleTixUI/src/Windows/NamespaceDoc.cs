@@ -1,0 +1,12 @@
+namespace TorleTix.UI.Windows
+{
+    /// <summary>
+    /// Окна библиотеки.
+    /// </summary>
+    /// <remarks>Nothing else is declared here yet; this type keeps the namespace, which callers
+    /// import, in the assembly.</remarks>
+    [System.Runtime.CompilerServices.CompilerGenerated]
+    internal static class NamespaceDoc
+    {
+    }
+}

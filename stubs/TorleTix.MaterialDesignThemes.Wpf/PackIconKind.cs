@@ -1,0 +1,16 @@
+// Stand-in for MaterialDesignThemes.Wpf.PackIconKind, renamed TorleTix.MaterialDesignThemes.Wpf (the
+// package is not served here). Only the icons the program uses.
+namespace TorleTix.MaterialDesignThemes.Wpf;
+
+/// <summary>
+/// The icons a <see cref="PackIcon"/> can show.
+/// </summary>
+public enum PackIconKind
+{
+    Settings,
+    SettingsAccountBox,
+    Information,
+    QuestionMark,
+    AlertRemove,
+    ErrorOutline,
+}
