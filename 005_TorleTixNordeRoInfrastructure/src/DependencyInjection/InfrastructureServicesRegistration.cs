@@ -66,6 +66,10 @@ public static class InfrastructureServicesRegistration
         // Plugin operations (download, install, delete, pending deletions, operation coordinator, removed plugins, automatic repair, product access refresh)
 
         // Desktop services (update settings, installed applications reader, process monitor, corporate Revit settings reader)
+        services.AddSingleton<IInstalledAppReader, InstalledAppReader>();
+        services.AddSingleton<IProcessMonitor, ProcessMonitor>();
+        services.AddSingleton<IRevitCorporateSettingsReader, RevitCorporateSettingsReader>();
+        services.AddSingleton<Application.ProductGroups.IProductAccessRefreshService, ProductGroups.ProductAccessRefreshService>();
 
         return services;
     }
