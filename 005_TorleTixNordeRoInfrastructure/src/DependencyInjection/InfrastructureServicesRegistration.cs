@@ -64,6 +64,20 @@ public static class InfrastructureServicesRegistration
         services.AddHostedService<UpdatePollingService>();
 
         // Plugin operations (download, install, delete, pending deletions, operation coordinator, removed plugins, automatic repair, product access refresh)
+        services.AddHttpClient<Application.Plugins.Download.IDownloadService, Plugins.Download.DownloadService>(
+                client => client.Timeout = TimeSpan.FromSeconds(30))
+            .AddHttpMessageHandler<Licensing.Http.AuthenticatedHttpMessageHandler>();
+        services.AddSingleton<IInstallService, InstallService>();
+        services.AddSingleton<IDeleteService, DeleteService>();
+        services.AddSingleton<IPendingDeletionStore, PendingDeletionStore>();
+        services.AddSingleton<IPluginOperationCoordinator, PluginOperationCoordinator>();
+        services.AddSingleton<Application.Plugins.AutomaticInstallation.IRemovedPluginStore, Plugins.AutomaticInstallation.RemovedPluginStore>();
+        services.AddHostedService<PendingPluginOperationsService>();
+        // One repair service: the queue the handlers fill is the one its hosted loop reads.
+        services.AddSingleton<Plugins.Repair.AutomaticPluginRepairService>();
+        services.AddSingleton<Application.Plugins.Repair.IAutomaticPluginRepairService>(provider =>
+            provider.GetRequiredService<Plugins.Repair.AutomaticPluginRepairService>());
+        services.AddHostedService(provider => provider.GetRequiredService<Plugins.Repair.AutomaticPluginRepairService>());
 
         // Desktop services (update settings, installed applications reader, process monitor, corporate Revit settings reader)
 

@@ -12,7 +12,7 @@ public enum InstallationConflictPolicy
     RollbackAndThrow = 0,
 
     /// <summary>
-    /// The installation succeeds but the conflicting items were not applied and a <see cref="PendingDeletion"/> was persisted for later cleanup.
+    /// Nothing is applied yet: the staged installation is queued whole and applied once its files are free, and the result is <see cref="InstallationStatus.Deferred"/>.
     /// </summary>
     Defer = 1
 }

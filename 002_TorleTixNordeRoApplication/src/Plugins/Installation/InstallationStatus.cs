@@ -1,20 +1,19 @@
 namespace TorleTix.NordeRo.Application.Plugins.Installation;
 
 /// <summary>
-/// Outcome of a successful installation; the two values differ only in whether deferred cleanup was
-/// persisted, and Deferred always requires a restart.
+/// Outcome of a successful installation; the two values differ in whether the files are in place
+/// yet.
 /// </summary>
 public enum InstallationStatus
 {
     /// <summary>
-    /// Installation and pending-deletion enqueueing both completed.
-    /// NordeRo/local CDP state conceptually succeeded; the plugin may still request a restart for extra safety or final cleanup.
+    /// The new files are in place and the previous install's leftovers are deleted.
     /// </summary>
     Completed = 0,
 
     /// <summary>
-    /// Installation succeeded, but a deferred pending deletion could not be persisted; an operator must not assume the conflicting old files will later be cleaned up.
-    /// The plugin <b>must</b> request an application restart.
+    /// Files were locked, so the installation is queued and applied once they are free; until then the
+    /// previous files stay on disk.
     /// </summary>
     Deferred = 1
 }

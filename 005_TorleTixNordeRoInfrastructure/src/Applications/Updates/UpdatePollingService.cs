@@ -1,4 +1,5 @@
 using TorleTix.NordeRo.Application.Desktop.Updates;
+using TorleTix.NordeRo.Application.Plugins.Commands.CheckUpdates;
 using MediatR;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -74,6 +75,16 @@ public class UpdatePollingService(
                     {
                         logger.LogWarning(ex, "Background application update check failed.");
                     }
+                }
+
+                // The plugin update pass reads its own settings, so it runs on every tick.
+                try
+                {
+                    await mediator.Send(new CheckUpdatesRequest(), stoppingToken).ConfigureAwait(false);
+                }
+                catch (Exception ex) when (!stoppingToken.IsCancellationRequested)
+                {
+                    logger.LogWarning(ex, "Background plugin update check failed.");
                 }
             }
             while (await timer.WaitForNextTickAsync(stoppingToken).ConfigureAwait(false));
