@@ -19,7 +19,7 @@ using TorleTix.NordeRo.ViewModels.Helpers;
 using TorleTix.NordeRo.Domain.ModifiableApplications;
 using TorleTix.NordeRo.Domain.Plugins;
 using TorleTix.UI;
-using TorleTix.UI.Constants;
+using static TorleTix.UI.Constants;
 using TorleTix.UI.Common.Enums;
 using TorleTix.UI.Extensions;
 
@@ -197,7 +197,7 @@ public class PluginListViewModel : BaseViewModel
         var isConfirmed = false;
         var dialog = new Dialog
         {
-            Action = ActionType.YES | ActionType.NO,
+            Action = ActionType.Yes | ActionType.No,
             Content = new Message
             {
                 MessageType = MessageType.Warning,
@@ -211,7 +211,7 @@ public class PluginListViewModel : BaseViewModel
         void OnActionSelected(object sender, ActionSelectedEventArgs args)
         {
             dialog.ActionSelected -= OnActionSelected;
-            isConfirmed = args.Action == ActionType.YES;
+            isConfirmed = args.Action == ActionType.Yes;
             CloseDialogHost();
         }
 

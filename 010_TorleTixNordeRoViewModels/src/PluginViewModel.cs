@@ -15,7 +15,7 @@ using TorleTix.NordeRo.ViewModels.Enums;
 using TorleTix.UI.Commands;
 using TorleTix.UI.Common.Base;
 using TorleTix.UI.Themes.Controls;
-using TorleTix.UI.Constants;
+using static TorleTix.UI.Constants;
 using TorleTix.UI.Common.Enums;
 using TorleTix.UI.Common.Events.RoutedEvents;
 using TorleTix.UI.Helpers.Attributes;
@@ -306,7 +306,7 @@ public class PluginViewModel : BaseViewModel
                 {
                     ApplicationGroupId = ApplicationGroupId,
                     PluginId = Id,
-                    ConflictPolicy = InstallationConflictPolicy.RerunInstallOnConflict
+                    ConflictPolicy = InstallationConflictPolicy.Defer
                 };
 
                 // Ignore queues a reinstall that reruns after the conflict and is not awaited, so

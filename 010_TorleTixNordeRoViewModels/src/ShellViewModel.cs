@@ -164,7 +164,7 @@ public class ShellViewModel(
                 TextWrapping = System.Windows.TextWrapping.Wrap,
                 MaxWidth = 520
             },
-            Action = UI.Common.Enums.ActionType.RetryWithCancel,
+            Action = UI.Common.Enums.ActionType.Retry | UI.Common.Enums.ActionType.Cancel,
             ButtonsHorizontalAlignment = System.Windows.HorizontalAlignment.Center,
             Margin = UI.Constants.MarginConstants.Normal
         };

@@ -204,9 +204,6 @@ public class DesktopServicesTests
     [Fact]
     public async Task A_second_instance_is_not_first_and_hands_its_arguments_to_the_first()
     {
-        // Each TestHost roots itself in the previous one's TMPDIR, and the pipe is a Unix socket
-        // there whose path must stay under 108 bytes, so this host starts from the system default.
-        Environment.SetEnvironmentVariable("TMPDIR", null);
         await using var host = await TestHost.CreateAsync(signIn: false);
         var first = host.Get<ISingleInstanceService>();
         first.Initialize([]);

@@ -21,6 +21,9 @@ namespace TorleTix.NordeRo.Tests;
 /// </summary>
 public sealed class TestHost : IAsyncDisposable
 {
+    /// <summary>Taken once, before any host moves TMPDIR into its own root.</summary>
+    private static readonly string TemporaryBase = Path.Combine(Path.GetTempPath(), "nordero-tests");
+
     private TestHost(IHost host, string root)
     {
         Host = host;
@@ -41,7 +44,7 @@ public sealed class TestHost : IAsyncDisposable
         string? apiAddress = null,
         Action<IServiceCollection>? configure = null)
     {
-        var root = Path.Combine(Path.GetTempPath(), "nordero-tests", Guid.NewGuid().ToString("N"));
+        var root = Path.Combine(TemporaryBase, Guid.NewGuid().ToString("N"));
         foreach (var (variable, folder) in new[]
                  {
                      ("HOME", "home"), ("XDG_CONFIG_HOME", "config"), ("XDG_DATA_HOME", "data"),

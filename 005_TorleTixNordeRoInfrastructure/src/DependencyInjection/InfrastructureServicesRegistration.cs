@@ -1,7 +1,16 @@
 using TorleTix.NordeRo.Application.Desktop;
 using TorleTix.NordeRo.Application.Desktop.Updates;
 using TorleTix.NordeRo.Application.ModifiableApplications;
+using TorleTix.NordeRo.Application.Plugins.AutomaticInstallation;
+using TorleTix.NordeRo.Application.Plugins.Download;
 using TorleTix.NordeRo.Application.Plugins.Installation;
+using TorleTix.NordeRo.Application.Plugins.Repair;
+using TorleTix.NordeRo.Application.ProductGroups;
+using TorleTix.NordeRo.Infrastructure.Plugins.AutomaticInstallation;
+using TorleTix.NordeRo.Infrastructure.Plugins.Download;
+using TorleTix.NordeRo.Infrastructure.Plugins.Repair;
+using TorleTix.NordeRo.Infrastructure.ProductGroups;
+using TorleTix.NordeRo.Licensing.Http;
 using TorleTix.NordeRo.Application.Plugins.Monitoring;
 using TorleTix.NordeRo.Infrastructure.Applications;
 using TorleTix.NordeRo.Infrastructure.Applications.Updates;
@@ -63,27 +72,27 @@ public static class InfrastructureServicesRegistration
         services.AddHostedService<TrayService>();
         services.AddHostedService<UpdatePollingService>();
 
-        // Plugin operations (download, install, delete, pending deletions, operation coordinator, removed plugins, automatic repair, product access refresh)
-        services.AddHttpClient<Application.Plugins.Download.IDownloadService, Plugins.Download.DownloadService>(
+        // Plugin operations.
+        services.AddHttpClient<IDownloadService, DownloadService>(
                 client => client.Timeout = TimeSpan.FromSeconds(30))
-            .AddHttpMessageHandler<Licensing.Http.AuthenticatedHttpMessageHandler>();
+            .AddHttpMessageHandler<AuthenticatedHttpMessageHandler>();
         services.AddSingleton<IInstallService, InstallService>();
         services.AddSingleton<IDeleteService, DeleteService>();
         services.AddSingleton<IPendingDeletionStore, PendingDeletionStore>();
         services.AddSingleton<IPluginOperationCoordinator, PluginOperationCoordinator>();
-        services.AddSingleton<Application.Plugins.AutomaticInstallation.IRemovedPluginStore, Plugins.AutomaticInstallation.RemovedPluginStore>();
+        services.AddSingleton<IRemovedPluginStore, RemovedPluginStore>();
         services.AddHostedService<PendingPluginOperationsService>();
         // One repair service: the queue the handlers fill is the one its hosted loop reads.
-        services.AddSingleton<Plugins.Repair.AutomaticPluginRepairService>();
-        services.AddSingleton<Application.Plugins.Repair.IAutomaticPluginRepairService>(provider =>
-            provider.GetRequiredService<Plugins.Repair.AutomaticPluginRepairService>());
-        services.AddHostedService(provider => provider.GetRequiredService<Plugins.Repair.AutomaticPluginRepairService>());
+        services.AddSingleton<AutomaticPluginRepairService>();
+        services.AddSingleton<IAutomaticPluginRepairService>(provider =>
+            provider.GetRequiredService<AutomaticPluginRepairService>());
+        services.AddHostedService(provider => provider.GetRequiredService<AutomaticPluginRepairService>());
 
-        // Desktop services (update settings, installed applications reader, process monitor, corporate Revit settings reader)
+        // Desktop services.
         services.AddSingleton<IInstalledAppReader, InstalledAppReader>();
         services.AddSingleton<IProcessMonitor, ProcessMonitor>();
         services.AddSingleton<IRevitCorporateSettingsReader, RevitCorporateSettingsReader>();
-        services.AddSingleton<Application.ProductGroups.IProductAccessRefreshService, ProductGroups.ProductAccessRefreshService>();
+        services.AddSingleton<IProductAccessRefreshService, ProductAccessRefreshService>();
 
         return services;
     }

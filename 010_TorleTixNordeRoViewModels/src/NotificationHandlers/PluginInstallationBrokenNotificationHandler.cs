@@ -57,7 +57,7 @@ public sealed class PluginInstallationBrokenNotificationHandler(
             {
                 pluginList.MarkPluginInstallationAsBroken(notification.Key);
 
-                notificationCenter.AddNotification(new()
+                notificationCenter.AddNotification(new MessageArgs
                 {
                     MessageType = MessageType.Error,
                     Text = $"Упс-с, кто-то сломал \"{pluginName}\""
