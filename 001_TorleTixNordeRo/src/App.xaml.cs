@@ -103,7 +103,7 @@ public partial class App : System.Windows.Application
         var logger = Host.Services.GetRequiredService<Microsoft.Extensions.Logging.ILogger<App>>();
 
         // A valid existing session skips the dialog entirely.
-        if (await authService.IsAuthenticatedAsync())
+        if (await authService.TryRestoreSessionAsync())
         {
             logger.LogInformation("Already authenticated, proceeding to shell");
             return true;
@@ -111,36 +111,20 @@ public partial class App : System.Windows.Application
 
         logger.LogInformation("Not authenticated, showing sign-in dialog");
 
-        // Starts false so closing the dialog with the window's own close button, without picking
-        // an action, counts as a failed sign-in and the app shuts down.
+        // Starts false so closing the dialog with the window's own close button, without signing
+        // in, counts as a failed sign-in and the app shuts down.
         var result = false;
-        var window = new MinimalWindow();
+        var signInService = Host.Services.GetRequiredService<ISignInService>();
+        var window = signInService.CreateWindow();
         window.Title = "Вход в Хаб";
         // Give the tall email/password layout headroom so the "Войти" button isn't cropped.
         window.Height = 560;
 
-        var signInView = new SignInView();
-        window.Content = signInView;
-
-        // The selected action decides the outcome; the window closes either way.
-        signInView.OnActionSelected += (_, args) =>
-        {
-            result = args.Action == ActionType.Ok;
-            window.Close();
-        };
-
-        var signInService = Host.Services.GetRequiredService<ISignInService>();
-        signInService.AddHandler(signInView);
-
         // Center on the primary screen rather than over an owner window.
         window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-        // ShowDialog blocks until the window closes, so result holds the last value the action
-        // handler set by the time execution continues here.
-        window.ShowDialog();
-
-        // Detach after the dialog closes so the singleton service stops holding the discarded
-        // view.
-        signInService.RemoveHandler(signInView);
+        // ShowDialog blocks until the window closes; it returns true only after a successful
+        // sign-in.
+        result = window.ShowDialog() == true;
 
         if (result)
         {

@@ -74,8 +74,7 @@ public class PersonalAccountViewModel :
             // cannot be dismissed; OnSignedIn restores the saved value.
             _isCloseOnClickAway =
                 _dialogHost.CloseOnClickAway;
-            _dialogHost.CloseOnClickAway =
-                false;
+            _dialogHost.SetCurrentValue(DialogHost.CloseOnClickAwayProperty, false);
         }
 
         // A used SignInViewModel is swapped for a fresh one, unhooked first so the old instance
@@ -102,8 +101,7 @@ public class PersonalAccountViewModel :
         // turned off.
         if (_dialogHost is not null)
         {
-            _dialogHost.CloseOnClickAway =
-                _isCloseOnClickAway;
+            _dialogHost.SetCurrentValue(DialogHost.CloseOnClickAwayProperty, _isCloseOnClickAway);
         }
 
         RaiseProfileChanged();

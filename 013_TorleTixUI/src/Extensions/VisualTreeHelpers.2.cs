@@ -16,26 +16,15 @@ public static partial class VisualTreeHelpers
     #region GetVisualChild
 
     /// <summary>
-    /// The first visual descendant of type <typeparamref name="T"/>, depth-first, or null.
+    /// The first visual descendant of type <typeparamref name="T"/>, depth-first, or null: the
+    /// search of the older <see cref="GetFirstVisualChild{T}(DependencyObject)"/> under the name
+    /// callers use.
     /// </summary>
     public static T? GetVisualChild<T>(this DependencyObject dependencyObject)
         where T : DependencyObject
-    {
-        var childCount = VisualTreeHelper.GetChildrenCount(dependencyObject);
-
-        for (var i = 0; i < childCount; i++)
-        {
-            var childVisual = VisualTreeHelper.GetChild(dependencyObject, i);
-
-            if (childVisual is T child)
-                return child;
-
-            if (GetVisualChild<T>(childVisual) is { } target)
-                return target;
-        }
-
-        return default;
-    }
+#pragma warning disable CS0612
+        => GetFirstVisualChild<T>(dependencyObject);
+#pragma warning restore CS0612
 
     #endregion
 
