@@ -11,10 +11,10 @@ public static class ApiServerHost
     public const string DefaultUrl = "http://127.0.0.1:5080";
 
     /// <summary>
-    /// Builds the server. args are the usual host arguments (e.g. --urls http://127.0.0.1:0);
-    /// dataDirectory defaults to the data folder next to this assembly.
+    /// Builds the server over the data folder next to this assembly. args are the usual host
+    /// arguments (e.g. --urls http://127.0.0.1:0).
     /// </summary>
-    public static WebApplication Build(string[] args, string? dataDirectory = null)
+    public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
         if (string.IsNullOrEmpty(builder.Configuration["urls"]))
@@ -22,10 +22,8 @@ public static class ApiServerHost
             builder.WebHost.UseUrls(DefaultUrl);
         }
 
-        var data = new DataFiles(dataDirectory
-            ?? Path.Combine(Path.GetDirectoryName(typeof(ApiServerHost).Assembly.Location)!, "data"));
-        var sessions = new SessionStore(
-            TimeSpan.FromSeconds(builder.Configuration.GetValue("Auth:AccessTokenLifetimeSeconds", 3600)));
+        var data = new DataFiles(Path.Combine(Path.GetDirectoryName(typeof(ApiServerHost).Assembly.Location)!, "data"));
+        var sessions = new SessionStore(TimeSpan.FromHours(1));
 
         var app = builder.Build();
 
@@ -63,7 +61,6 @@ public static class ApiServerHost
 
         api.MapGet("/plugins", ([FromQuery(Name = "ApplicationGroupIds")] Guid[]? applicationGroupIds) => data.Plugins()
             .Where(p => applicationGroupIds is null || applicationGroupIds.Length == 0 || applicationGroupIds.Contains(p.GroupId))
-            .Where(p => p.Versions.Count > 0)
             .Select(p => new PluginWithLastActiveVersionDto(new(p.Id), new(p.GroupId), p.Name, p.Description,
                 p.InstructionUrl, p.Icon, p.IsFree, p.IsRequired, p.IsNew,
                 ToDto(p.Versions.MaxBy(v => v.UploadTime)!))));

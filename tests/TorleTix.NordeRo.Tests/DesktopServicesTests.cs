@@ -63,7 +63,7 @@ public class DesktopServicesTests
         var settings = new RevitSettings
         {
             IsIniConfigurationEnabled = true,
-            PersonalProjects = [Project("Tower", "2099", "10.0.0.5"), Project("Old", "2099", "10.0.0.6", selected: false)],
+            PersonalProjects = [Project("Tower", "2099", "127.0.0.5"), Project("Old", "2099", "127.0.0.6", selected: false)],
             PersonalIniEntries = [Entry(" General ", "Language", "RUS")]
         };
         // RSN.ini goes under CommonApplicationData, which no variable moves on Linux (/usr/share):
@@ -78,7 +78,7 @@ public class DesktopServicesTests
             if (error is null)
             {
                 Assert.Equal(1, applied);
-                Assert.Equal(["10.0.0.5"], File.ReadAllLines(Path.Combine(autodesk, "Revit Server 2099", "Config", "RSN.ini")));
+                Assert.Equal(["127.0.0.5"], File.ReadAllLines(Path.Combine(autodesk, "Revit Server 2099", "Config", "RSN.ini")));
             }
             else
             {
@@ -107,13 +107,13 @@ public class DesktopServicesTests
         var reader = host.Get<IRevitCorporateSettingsReader>();
         var projectsFile = Path.Combine(host.Root, "projects.json");
         var iniFile = Path.Combine(host.Root, "Revit.ini");
-        File.WriteAllText(projectsFile, """[{ "project": "Tower", "version": "2024", "ip": "10.0.0.5" }]""");
+        File.WriteAllText(projectsFile, """[{ "project": "Tower", "version": "2024", "ip": "127.0.0.5" }]""");
         File.WriteAllLines(iniFile, ["; corporate", "[General]", "Language=RUS", "", "[Directories]", "Libraries=Lib=C:\\Lib"]);
 
         var project = Assert.Single(await reader.ReadProjectsAsync(projectsFile));
         var entries = await reader.ReadIniAsync(iniFile);
 
-        Assert.Equal(("Tower", "2024", "10.0.0.5"), (project.Project, project.Version, project.Ip));
+        Assert.Equal(("Tower", "2024", "127.0.0.5"), (project.Project, project.Version, project.Ip));
         Assert.Equal(["General/Language=RUS", @"Directories/Libraries=Lib=C:\Lib"], entries.Select(e => $"{e.Section}/{e.Property}={e.Value}"));
         File.WriteAllText(projectsFile, "{ not json");
         await Assert.ThrowsAsync<FormatException>(() => reader.ReadProjectsAsync(projectsFile));
@@ -240,11 +240,11 @@ public class DesktopServicesTests
         {
             IsRsnCorporate = true, IsRevitIniCorporate = true,
             PersonalProjects = [Project("", "", "")], PersonalIniEntries = [Entry("", "")],
-            CorporateProjects = [Project("A", "2024", "10.0.0.1"), Project("B", "2024", "10.0.0.1 "),
-                                 Project("C", "2024", "10.0.0.2", selected: false), Project("D", "2025", "10.0.0.3")]
+            CorporateProjects = [Project("A", "2024", "127.0.0.1"), Project("B", "2024", "127.0.0.1 "),
+                                 Project("C", "2024", "127.0.0.2", selected: false), Project("D", "2025", "127.0.0.3")]
         };
         RevitSettingsValidation.Validate(corporate);
-        Assert.Equal(["10.0.0.1"], RevitSettingsValidation.GetServers(corporate, "2024"));
+        Assert.Equal(["127.0.0.1"], RevitSettingsValidation.GetServers(corporate, "2024"));
     }
 
     [Fact]
@@ -275,7 +275,7 @@ public class DesktopServicesTests
     }
 
     [Fact]
-    public async Task Update_interval_must_be_positive_an_unchanged_one_is_not_raised_and_a_bad_file_gives_defaults()
+    public async Task Update_interval_must_be_positive_an_unchanged_one_is_not_raised_concurrent_toggles_keep_both_and_a_bad_file_gives_defaults()
     {
         await using var host = await TestHost.CreateAsync(signIn: false);
         var settings = host.Get<IUpdateSettingsService>();
@@ -285,6 +285,10 @@ public class DesktopServicesTests
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => settings.SetUpdateCheckIntervalMinutesAsync(0));
         await settings.SetUpdateCheckIntervalMinutesAsync(settings.UpdateCheckIntervalMinutes);
         Assert.Equal(0, raised);
+
+        // The settings page does not await every toggle: two at once keep both values.
+        await Task.WhenAll(settings.SetAutomaticUpdatesEnabledAsync(false), settings.SetAutomaticPluginUpdatesEnabledAsync(false));
+        Assert.False(settings.AutomaticUpdatesEnabled || settings.AutomaticPluginUpdatesEnabled);
 
         File.WriteAllText(Path.Combine(host.Get<IAppPaths>().DataDirectory, "update-settings.json"), "{ not json");
         var reread = (IUpdateSettingsService)ActivatorUtilities.CreateInstance(host.Services, settings.GetType());
@@ -333,7 +337,7 @@ public class DesktopServicesTests
     [Fact]
     public void Root_source_settings_are_seeded_once_and_an_existing_file_is_kept()
     {
-        var appData = Path.Combine(Path.GetTempPath(), "nordero-tests", Guid.NewGuid().ToString("N"));
+        var appData = Path.Combine(TestHost.TemporaryBase, Guid.NewGuid().ToString("N"));
         var file = Path.Combine(appData, "NORDERO", "RootSourceSettings.json");
         try
         {

@@ -22,7 +22,7 @@ namespace TorleTix.NordeRo.Tests;
 public sealed class TestHost : IAsyncDisposable
 {
     /// <summary>Taken once, before any host moves TMPDIR into its own root.</summary>
-    private static readonly string TemporaryBase = Path.Combine(Path.GetTempPath(), "nordero-tests");
+    internal static readonly string TemporaryBase = Path.Combine(Path.GetTempPath(), "nordero-tests");
 
     private TestHost(IHost host, string root)
     {

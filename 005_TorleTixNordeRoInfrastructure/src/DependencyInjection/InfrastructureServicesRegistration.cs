@@ -76,7 +76,7 @@ public static class InfrastructureServicesRegistration
         services.AddHttpClient<IDownloadService, DownloadService>(
                 client => client.Timeout = TimeSpan.FromSeconds(30))
             .AddHttpMessageHandler<AuthenticatedHttpMessageHandler>();
-        services.AddSingleton<IInstallService, InstallService>();
+        services.AddTransient<IInstallService, InstallService>();
         services.AddSingleton<IDeleteService, DeleteService>();
         services.AddSingleton<IPendingDeletionStore, PendingDeletionStore>();
         services.AddSingleton<IPluginOperationCoordinator, PluginOperationCoordinator>();

@@ -17,7 +17,6 @@ internal sealed class ProductAccessRefreshService : IProductAccessRefreshService
     private readonly IPublisher publisher;
     private readonly ILogger<ProductAccessRefreshService> logger;
     private readonly SemaphoreSlim gate = new(1, 1);
-    private readonly object sessionLock = new();
     private string sessionUserId;
     private Guid sessionId = Guid.NewGuid();
     private ProductAccessSnapshot current;
@@ -60,23 +59,17 @@ internal sealed class ProductAccessRefreshService : IProductAccessRefreshService
         try
         {
             var userId = authenticationService.CurrentUser?.Subject ?? string.Empty;
-            Guid session;
-            lock (sessionLock)
+            if (sessionUserId != userId)
             {
-                if (sessionUserId != userId)
-                {
-                    sessionUserId = userId;
-                    sessionId = Guid.NewGuid();
-                }
-
-                session = sessionId;
+                sessionUserId = userId;
+                sessionId = Guid.NewGuid();
             }
 
             // Nobody signed in has no product groups, and the endpoint would refuse the call.
             var productGroups = userId.Length == 0
                 ? []
                 : await productGroupRepository.GetAsync(cancellationToken).ConfigureAwait(false);
-            var snapshot = new ProductAccessSnapshot(userId, session, productGroups);
+            var snapshot = new ProductAccessSnapshot(userId, sessionId, productGroups);
             Volatile.Write(ref current, snapshot);
             await publisher.Publish(new ProductAccessRefreshedNotification(snapshot), cancellationToken).ConfigureAwait(false);
             return snapshot;

@@ -54,7 +54,7 @@ internal sealed class UpdateSettingsService : IUpdateSettingsService
     {
         ArgumentOutOfRangeException.ThrowIfNegativeOrZero(minutes);
         var changed = minutes != settings.UpdateCheckIntervalMinutes;
-        await SaveAsync(settings with { UpdateCheckIntervalMinutes = minutes }).ConfigureAwait(false);
+        await SaveAsync(current => current with { UpdateCheckIntervalMinutes = minutes }).ConfigureAwait(false);
         if (changed)
         {
             UpdateCheckIntervalChanged?.Invoke(this, EventArgs.Empty);
@@ -62,22 +62,27 @@ internal sealed class UpdateSettingsService : IUpdateSettingsService
     }
 
     public Task SetAutomaticUpdatesEnabledAsync(bool enabled)
-        => SaveAsync(settings with { AutomaticUpdatesEnabled = enabled });
+        => SaveAsync(current => current with { AutomaticUpdatesEnabled = enabled });
 
     public Task SetAutomaticNewPluginInstallationEnabledAsync(bool enabled)
-        => SaveAsync(settings with { AutomaticNewPluginInstallationEnabled = enabled });
+        => SaveAsync(current => current with { AutomaticNewPluginInstallationEnabled = enabled });
 
     public Task SetAutomaticPluginUpdatesEnabledAsync(bool enabled)
-        => SaveAsync(settings with { AutomaticPluginUpdatesEnabled = enabled });
+        => SaveAsync(current => current with { AutomaticPluginUpdatesEnabled = enabled });
 
     public Task SetAutomaticPluginRepairEnabledAsync(bool enabled)
-        => SaveAsync(settings with { AutomaticPluginRepairEnabled = enabled });
+        => SaveAsync(current => current with { AutomaticPluginRepairEnabled = enabled });
 
-    private async Task SaveAsync(Settings updated)
+    /// <summary>
+    /// The change is applied to the settings as they are once the lock is held, so setters that
+    /// run at the same time (the settings page does not await every one) keep each other's value.
+    /// </summary>
+    private async Task SaveAsync(Func<Settings, Settings> change)
     {
         await gate.WaitAsync().ConfigureAwait(false);
         try
         {
+            var updated = change(settings);
             await File.WriteAllTextAsync(path, JsonSerializer.Serialize(updated)).ConfigureAwait(false);
             settings = updated;
         }

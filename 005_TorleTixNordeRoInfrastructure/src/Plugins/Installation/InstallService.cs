@@ -34,7 +34,7 @@ internal sealed class InstallService(
         string[] pluginPaths = [.. (await applicationRepository.GetAsync(cancellationToken).ConfigureAwait(false))
             .Where(application => applicationGroup.ModifiableApplicationIds.Contains(application.Id) &&
                                   !string.IsNullOrWhiteSpace(application.PluginPath))
-            .Select(application => Path.GetFullPath(Environment.ExpandEnvironmentVariables(application.PluginPath!)))];
+            .Select(application => Path.TrimEndingDirectorySeparator(Path.GetFullPath(Environment.ExpandEnvironmentVariables(application.PluginPath!))))];
 
         string operationId = Guid.NewGuid().ToString("N");
         List<PendingPluginFileReplacement> files = [];
@@ -90,6 +90,9 @@ internal sealed class InstallService(
             };
             await pendingInstallationStore.ApplyAsync(installation, cancellationToken).ConfigureAwait(false);
             await pendingInstallationStore.CompleteAsync(operationId, cancellationToken).ConfigureAwait(false);
+            // An older install of this plugin still waiting in the queue would put its files back
+            // over these.
+            await pendingInstallationStore.CancelAsync(installation.Key, cancellationToken).ConfigureAwait(false);
             return new InstallationResult(installedFiles, [.. folders], InstallationStatus.Completed);
         }
         catch (PluginFilesLockedException) when (conflictPolicy == InstallationConflictPolicy.Defer && installation is not null)
