@@ -153,7 +153,7 @@ public partial class App : System.Windows.Application
                     .AddInfrastructureServices(context.Configuration, context.HostingEnvironment)
                     .AddPersistenceServices(context.Configuration)
                     .AddApplicationServices(context.Configuration)
-                    .AddViewModelsServices(context.Configuration)
+                    .AddViewModelsServices()
                     .AddSingleton<INotificationManager, NotificationManager>()
                     .AddSingleton<IUiDispatcher, UiDispatcher>()
                     .AddSingleton<IMainWindowActivator, MainWindowActivator>()

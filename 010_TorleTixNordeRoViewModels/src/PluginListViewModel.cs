@@ -509,6 +509,8 @@ public class PluginListViewModel : BaseViewModel
         if (plugin is not null)
         {
             plugin.IsPluginOperationInProgress = isBusy;
+            // Set from notifications, not from a command, so the buttons are asked again here.
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

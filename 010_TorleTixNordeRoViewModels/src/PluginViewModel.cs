@@ -296,8 +296,9 @@ public class PluginViewModel : BaseViewModel
         switch (action)
         {
             case ActionType.Retry:
-                // Retry reruns the whole reinstall, which may show another dialog if files are
-                // still locked.
+                // Retry closes this dialog and reruns the whole reinstall, which may show another
+                // dialog if files are still locked.
+                CloseDialogHost();
                 await Reinstall();
                 return;
 

@@ -1,7 +1,6 @@
 using System.Reflection;
 using TorleTix.UI.Themes.Controls;
 using TorleTix.UI.Themes.Controls.Base;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 // ReSharper disable once CheckNamespace
@@ -9,7 +8,7 @@ namespace TorleTix.NordeRo.ViewModels.DependencyInjection;
 
 public static class ViewModelsServicesRegistration
 {
-    public static IServiceCollection AddViewModelsServices(this IServiceCollection services, IConfiguration configuration)
+    public static IServiceCollection AddViewModelsServices(this IServiceCollection services)
     {
         // Singletons keep one shared state for the app's lifetime, while transient items get a
         // fresh instance on every resolve, so each list entry or plugin card holds its own data.

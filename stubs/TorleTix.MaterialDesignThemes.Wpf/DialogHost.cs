@@ -108,20 +108,14 @@ public class DialogHost : ContentControl
     /// <summary>
     /// Closes the open dialog of the host with this identifier.
     /// </summary>
-    public static void Close(object dialogIdentifier) => Close(dialogIdentifier, null);
-
-    /// <summary>
-    /// Closes the open dialog of the host with this identifier; the task returned by Show completes
-    /// with <paramref name="parameter"/>.
-    /// </summary>
     /// <exception cref="InvalidOperationException">No dialog is open.</exception>
-    public static void Close(object dialogIdentifier, object? parameter)
+    public static void Close(object dialogIdentifier)
     {
         var host = GetInstance(dialogIdentifier);
         if (!host.IsOpen)
             throw new InvalidOperationException("The DialogHost has no open dialog.");
 
-        host.CloseDialog(parameter);
+        host.CloseDialog(null);
     }
 
     public override void OnApplyTemplate()

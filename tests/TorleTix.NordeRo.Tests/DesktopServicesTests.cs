@@ -195,7 +195,7 @@ public class DesktopServicesTests
         var snapshot = await access.RefreshAsync();
 
         Assert.Equal("f0000000-0000-0000-0000-000000000001", snapshot.UserId);
-        Assert.Equal(["Audit Pack", "Coordination Pack"], snapshot.ProductGroups.Select(g => g.Name).Order());
+        Assert.Equal(["Audit Pack", "Basic Tools", "Coordination Pack"], snapshot.ProductGroups.Select(g => g.Name).Order());
         Assert.All(snapshot.ProductGroups, group => Assert.False(group.License!.IsPaid));
         Assert.True(access.IsCurrent(snapshot));
         Assert.Equal([snapshot], published);

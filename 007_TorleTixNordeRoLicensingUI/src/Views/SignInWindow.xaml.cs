@@ -18,22 +18,6 @@ internal partial class SignInWindow : Window
         _viewModel = viewModel;
         DataContext = viewModel;
         viewModel.SignedIn += OnSignedIn;
-        viewModel.PropertyChanged += OnViewModelPropertyChanged;
-    }
-
-    private void OnPasswordChanged(object sender, RoutedEventArgs e)
-    {
-        // PasswordBox.Password is not a dependency property, so it is copied to the view model here.
-        _viewModel.Password = PasswordBox.Password;
-    }
-
-    private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
-    {
-        // The view model clears the password after every attempt; the box is cleared with it.
-        if (e.PropertyName == nameof(SignInViewModel.Password) && PasswordBox.Password != _viewModel.Password)
-        {
-            PasswordBox.Password = _viewModel.Password;
-        }
     }
 
     private void OnSignedIn(object? sender, EventArgs e)
@@ -73,9 +57,9 @@ internal partial class SignInWindow : Window
 
     protected override void OnClosed(EventArgs e)
     {
-        // Detach so the view model no longer holds this closed window through its handlers.
+        // Detach so the view model no longer holds this closed window through the SignedIn
+        // handler.
         _viewModel.SignedIn -= OnSignedIn;
-        _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
         DataContext = null;
         base.OnClosed(e);
     }
