@@ -216,9 +216,6 @@ namespace TorleTix.UI.Common.Base
 		PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[]? attributes)
 		{
 			var properties = TypeDescriptor.GetProperties(this, attributes, noCustomTypeDesc: true).Cast<PropertyDescriptor>();
-			if (_methodCommands.Count == 0)
-				return new PropertyDescriptorCollection(properties.ToArray());
-
 			var commands = _methodCommands.Select(pair => new CommandPropertyDescriptor(pair.Key, pair.Value, GetType()));
 			return new PropertyDescriptorCollection(properties.Concat(commands).ToArray());
 		}
