@@ -60,15 +60,15 @@ public partial class App : System.Windows.Application
             return;
         }
 
-        // Start the host so background services begin.
-        await Host.StartAsync();
-
         // Step 1: Authenticate via email sign-in if not already authenticated
         if (!await AuthenticateAsync())
         {
             Shutdown();
             return;
         }
+
+        // Start the host so background services begin.
+        await Host.StartAsync();
 
         var hostWindow = Host.Services.GetRequiredService<BaseHostWindow>();
 

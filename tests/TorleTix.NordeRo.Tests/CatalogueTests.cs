@@ -147,4 +147,21 @@ public class CatalogueTests
         Assert.Empty(await repository.GetAsync([Revit2024]));
         Assert.Equal("{ not json", await File.ReadAllTextAsync(Path.Combine(folder, "__backup (1).dat")));
     }
+
+    [Fact]
+    public async Task Local_records_of_one_group_survive_operations_started_together()
+    {
+        await using var host = await TestHost.CreateAsync(signIn: false);
+        var repository = host.Get<ILocalPluginRepository>();
+        PluginId[] plugins = [.. Enumerable.Range(0, 10).Select(_ => new PluginId(Guid.NewGuid()))];
+
+        await Task.WhenAll(plugins.Select(plugin => repository.AddAsync(Revit2024, plugin, Version(1, 1), ["a"], [])));
+        await Task.WhenAll(plugins.Select((plugin, i) => i % 2 == 0
+            ? repository.UpdateAsync(Revit2024, plugin, Version(1, 2), ["b"], [])
+            : repository.RemoveAsync(Revit2024, plugin)));
+
+        var records = await repository.GetAsync([Revit2024]);
+        Assert.Equal(plugins.Where((_, i) => i % 2 == 0).Select(p => p.Value).Order(), records.Select(r => r.Id.Value).Order());
+        Assert.All(records, r => Assert.Equal(Version(1, 2), r.VersionId));
+    }
 }

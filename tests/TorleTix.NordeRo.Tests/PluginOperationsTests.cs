@@ -92,6 +92,20 @@ public class PluginOperationsTests
     }
 
     [Fact]
+    public async Task Installing_another_version_over_an_installed_one_removes_the_old_files()
+    {
+        await using var host = await CreateHostAsync();
+        await Install(host, SheetNumbering, Version(1, 1));
+
+        await Install(host, SheetNumbering, Version(1, 2));
+
+        string[] files = [.. PackageFiles(Revit2024Addins, "SheetNumbering"), .. PackageFiles(Navisworks2024Plugins, "SheetNumbering")];
+        Assert.False(File.Exists(PackageFiles(Revit2024Addins, "SheetNumbering", withLegacy: true)[3]));
+        Assert.Equal(files.Order(), (await Record(host, SheetNumbering))!.InstalledFiles.Order());
+        Assert.False(host.Get<IPluginInstallationIntegrityState>().IsBroken(SheetNumbering));
+    }
+
+    [Fact]
     public async Task Reinstall_downloads_the_installed_version_again_and_restores_its_files()
     {
         await using var host = await CreateHostAsync();

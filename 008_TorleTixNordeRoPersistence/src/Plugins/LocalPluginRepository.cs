@@ -17,6 +17,11 @@ public class LocalPluginRepository : ILocalPluginRepository
     private readonly JsonSerializerOptions serializerOptions;
 
     /// <summary>
+    /// Every public method reads, changes and rewrites a whole group file, so they run one at a time.
+    /// </summary>
+    private readonly SemaphoreSlim semaphore = new(1, 1);
+
+    /// <summary>
     /// The same file name is used inside every group's directory.
     /// </summary>
     private const string FILE_NAME = "__.dat";
@@ -34,14 +39,22 @@ public class LocalPluginRepository : ILocalPluginRepository
         List<ModifiableApplicationGroupId> ids,
         CancellationToken cancellationToken = default)
     {
-        var datas = new List<LocalPluginDataDto>();
-        foreach (var id in ids)
+        await this.semaphore.WaitAsync(cancellationToken);
+        try
         {
-            List<LocalPluginDataDto> data = await GetAsync(id, cancellationToken);
-            datas.AddRange(data);
-        }
+            var datas = new List<LocalPluginDataDto>();
+            foreach (var id in ids)
+            {
+                List<LocalPluginDataDto> data = await GetAsync(id, cancellationToken);
+                datas.AddRange(data);
+            }
 
-        return datas;
+            return datas;
+        }
+        finally
+        {
+            this.semaphore.Release();
+        }
     }
 
     /// <summary>
@@ -56,36 +69,42 @@ public class LocalPluginRepository : ILocalPluginRepository
         List<string> installedFolders,
         CancellationToken cancellationToken = default)
     {
-        // Reading first also creates the group directory and an empty file when missing, so the
-        // write below has a target directory.
-        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-        var localPluginDataDto = new LocalPluginDataDto
+        await this.semaphore.WaitAsync(cancellationToken);
+        try
         {
-            Id = pluginId,
-            VersionId = pluginVersionId,
-            InstalledFiles = installedFiles,
-            InstalledFolders = installedFolders,
-        };
+            // Reading first also creates the group directory and an empty file when missing, so the
+            // write below has a target directory.
+            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            var localPluginDataDto = new LocalPluginDataDto
+            {
+                Id = pluginId,
+                VersionId = pluginVersionId,
+                InstalledFiles = installedFiles,
+                InstalledFolders = installedFolders,
+            };
         
-        LocalPluginDataDto? localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId);
-        if (localPluginDataDtoLocal == null)
-        {
-            objects.Add(localPluginDataDto);
-        }
-        else
-        {
-            int index = objects.IndexOf(localPluginDataDtoLocal);
-            objects[index] = localPluginDataDto;
-        }
+            LocalPluginDataDto? localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId);
+            if (localPluginDataDtoLocal == null)
+            {
+                objects.Add(localPluginDataDto);
+            }
+            else
+            {
+                int index = objects.IndexOf(localPluginDataDtoLocal);
+                objects[index] = localPluginDataDto;
+            }
         
-        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
 
-        // The whole list is rewritten each time; concurrent calls for the same group can overwrite
-        // each other's changes.
-        await File.WriteAllTextAsync(path, json, cancellationToken);
+            await File.WriteAllTextAsync(path, json, cancellationToken);
         
-        return localPluginDataDto;
+            return localPluginDataDto;
+        }
+        finally
+        {
+            this.semaphore.Release();
+        }
     }
 
     public async Task<LocalPluginDataDto> UpdateAsync(
@@ -96,26 +115,34 @@ public class LocalPluginRepository : ILocalPluginRepository
         List<string> installedFolders,
         CancellationToken cancellationToken = default)
     {
-        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-        // First throws InvalidOperationException when the plugin has no entry, unlike
-        // UpdateFilesAsync, which throws KeyNotFoundException.
-        LocalPluginDataDto localPluginDataDtoLocal = objects.First(local => local.Id == pluginId);
-        int index = objects.IndexOf(localPluginDataDtoLocal);
-        var localPluginDataDto = new LocalPluginDataDto
+        await this.semaphore.WaitAsync(cancellationToken);
+        try
         {
-            Id = pluginId,
-            VersionId = pluginVersionId,
-            InstalledFiles = installedFiles,
-            InstalledFolders = installedFolders,
-        };
-        objects[index] = localPluginDataDto;
+            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            // First throws InvalidOperationException when the plugin has no entry, unlike
+            // UpdateFilesAsync, which throws KeyNotFoundException.
+            LocalPluginDataDto localPluginDataDtoLocal = objects.First(local => local.Id == pluginId);
+            int index = objects.IndexOf(localPluginDataDtoLocal);
+            var localPluginDataDto = new LocalPluginDataDto
+            {
+                Id = pluginId,
+                VersionId = pluginVersionId,
+                InstalledFiles = installedFiles,
+                InstalledFolders = installedFolders,
+            };
+            objects[index] = localPluginDataDto;
         
-        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
         
-        await File.WriteAllTextAsync(path, json, cancellationToken);
+            await File.WriteAllTextAsync(path, json, cancellationToken);
         
-        return localPluginDataDto;
+            return localPluginDataDto;
+        }
+        finally
+        {
+            this.semaphore.Release();
+        }
     }
 
     /// <summary>
@@ -128,41 +155,57 @@ public class LocalPluginRepository : ILocalPluginRepository
         List<string> installedFolders,
         CancellationToken cancellationToken = default)
     {
-        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-        LocalPluginDataDto localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId)
-                                                    ?? throw new KeyNotFoundException(
-                                                        $"Plugin '{pluginId}' is not installed for application group '{applicationGroupId}'.");
-
-        int index = objects.IndexOf(localPluginDataDtoLocal);
-        var localPluginDataDto = new LocalPluginDataDto
+        await this.semaphore.WaitAsync(cancellationToken);
+        try
         {
-            Id = pluginId,
-            VersionId = localPluginDataDtoLocal.VersionId,
-            InstalledFiles = installedFiles,
-            InstalledFolders = installedFolders,
-        };
-        objects[index] = localPluginDataDto;
+            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            LocalPluginDataDto localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId)
+                                                        ?? throw new KeyNotFoundException(
+                                                            $"Plugin '{pluginId}' is not installed for application group '{applicationGroupId}'.");
+
+            int index = objects.IndexOf(localPluginDataDtoLocal);
+            var localPluginDataDto = new LocalPluginDataDto
+            {
+                Id = pluginId,
+                VersionId = localPluginDataDtoLocal.VersionId,
+                InstalledFiles = installedFiles,
+                InstalledFolders = installedFolders,
+            };
+            objects[index] = localPluginDataDto;
         
-        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
         
-        await File.WriteAllTextAsync(path, json, cancellationToken);
+            await File.WriteAllTextAsync(path, json, cancellationToken);
         
-        return localPluginDataDto;
+            return localPluginDataDto;
+        }
+        finally
+        {
+            this.semaphore.Release();
+        }
     }
 
     public async Task RemoveAsync(ModifiableApplicationGroupId applicationGroupId,
         PluginId pluginId,
         CancellationToken cancellationToken = default)
     {
-        List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-        // Removing an absent plugin still rewrites the file unchanged.
-        objects.RemoveAll(x => x.Id == pluginId);
+        await this.semaphore.WaitAsync(cancellationToken);
+        try
+        {
+            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            // Removing an absent plugin still rewrites the file unchanged.
+            objects.RemoveAll(x => x.Id == pluginId);
         
-        string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-        string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
         
-        await File.WriteAllTextAsync(path, json, cancellationToken);
+            await File.WriteAllTextAsync(path, json, cancellationToken);
+        }
+        finally
+        {
+            this.semaphore.Release();
+        }
     }
 
     /// <summary>

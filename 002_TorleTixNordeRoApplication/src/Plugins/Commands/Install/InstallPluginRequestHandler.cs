@@ -1,4 +1,5 @@
 using TorleTix.NordeRo.Application.Plugins.Download;
+using TorleTix.NordeRo.Application.Plugins.Dtos;
 using TorleTix.NordeRo.Application.Plugins.Installation;
 using TorleTix.NordeRo.Application.Plugins.Monitoring;
 using TorleTix.NordeRo.Domain.Plugins;
@@ -68,6 +69,12 @@ internal sealed class InstallPluginRequestHandler : IRequestHandler<InstallPlugi
             request.VersionId,
             cancellationToken);
 
+        // The files and folders recorded for a version already installed let the install remove
+        // what the new version no longer has, as an update does.
+        LocalPluginDataDto? previousInstallation =
+            (await _localRepository.GetAsync([request.ApplicationGroupId], cancellationToken).ConfigureAwait(false))
+            .FirstOrDefault(plugin => plugin.Id == request.PluginId);
+
         using IDisposable pauseScope = _pluginFilesMonitor.BeginUpdate(key);
 
         InstallationResult installation = await _installService.InstallAsync(
@@ -75,8 +82,8 @@ internal sealed class InstallPluginRequestHandler : IRequestHandler<InstallPlugi
             request.ApplicationGroupId,
             request.PluginId,
             request.VersionId,
-            [],
-            [],
+            previousInstallation?.InstalledFiles ?? [],
+            previousInstallation?.InstalledFolders ?? [],
             InstallationConflictPolicy.Defer,
             cancellationToken);
 

@@ -6,7 +6,7 @@ using MediatR;
 namespace TorleTix.NordeRo.Application.Plugins.Commands.Install;
 
 /// <summary>
-/// Starts watching an add-on's files once its install has finished.
+/// Starts watching an add-on's files once its install has finished, in place of any earlier version's.
 /// </summary>
 internal sealed class PluginInstalledFilesMonitorNotificationHandler : INotificationHandler<PluginInstalledNotification>
 {
@@ -25,7 +25,7 @@ internal sealed class PluginInstalledFilesMonitorNotificationHandler : INotifica
             return Task.CompletedTask;
         }
 
-        _pluginFilesMonitor.Track(
+        _pluginFilesMonitor.Replace(
             notification.Key,
             notification.InstalledFiles,
             notification.InstalledFolders);
