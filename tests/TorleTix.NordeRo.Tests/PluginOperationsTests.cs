@@ -222,6 +222,8 @@ public class PluginOperationsTests
             Assert.Equal((DownloadFailureReason.AccessDenied, HttpStatusCode.Forbidden), (paid.Reason, paid.HttpStatusCode));
             Assert.Null(await Record(host, new(Revit2024, Plugin(3))));
             Assert.False(Directory.Exists(Revit2024Addins));
+            // The start was announced, so its end is too: the plugin does not stay "installing".
+            Assert.Equal(new PluginInstallationFailedNotification(new(Revit2024, Plugin(3))), Assert.Single(host.Get<Notifications>().All));
 
             var unknown = await Assert.ThrowsAsync<DownloadFailedException>(() =>
                 host.Get<IDownloadService>().DownloadPluginAsync(Plugin(1), new PluginVersionId(Guid.NewGuid()), default));
@@ -349,7 +351,7 @@ public class PluginOperationsTests
     private sealed class Notifications :
         INotificationHandler<PluginInstalledNotification>, INotificationHandler<PluginUpdatedNotification>,
         INotificationHandler<PluginReinstalledNotification>, INotificationHandler<PluginInstallationBrokenNotification>,
-        INotificationHandler<PluginInstallationRecoveredNotification>
+        INotificationHandler<PluginInstallationRecoveredNotification>, INotificationHandler<PluginInstallationFailedNotification>
     {
         public ConcurrentQueue<INotification> All { get; } = new();
         public Task Handle(PluginInstalledNotification notification, CancellationToken _) => Add(notification);
@@ -357,6 +359,7 @@ public class PluginOperationsTests
         public Task Handle(PluginReinstalledNotification notification, CancellationToken _) => Add(notification);
         public Task Handle(PluginInstallationBrokenNotification notification, CancellationToken _) => Add(notification);
         public Task Handle(PluginInstallationRecoveredNotification notification, CancellationToken _) => Add(notification);
+        public Task Handle(PluginInstallationFailedNotification notification, CancellationToken _) => Add(notification);
 
         private Task Add(INotification notification)
         {

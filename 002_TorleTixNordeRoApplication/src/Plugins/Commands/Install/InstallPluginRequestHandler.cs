@@ -64,51 +64,62 @@ internal sealed class InstallPluginRequestHandler : IRequestHandler<InstallPlugi
                 cancellationToken)
                         .ConfigureAwait(false);
 
-        string zipPackageFile = await _downloadService.DownloadPluginAsync(
-            request.PluginId,
-            request.VersionId,
-            cancellationToken);
+        try
+        {
+            string zipPackageFile = await _downloadService.DownloadPluginAsync(
+                request.PluginId,
+                request.VersionId,
+                cancellationToken);
 
-        // The files and folders recorded for a version already installed let the install remove
-        // what the new version no longer has, as an update does.
-        LocalPluginDataDto? previousInstallation =
-            (await _localRepository.GetAsync([request.ApplicationGroupId], cancellationToken).ConfigureAwait(false))
-            .FirstOrDefault(plugin => plugin.Id == request.PluginId);
+            // The files and folders recorded for a version already installed let the install remove
+            // what the new version no longer has, as an update does.
+            LocalPluginDataDto? previousInstallation =
+                (await _localRepository.GetAsync([request.ApplicationGroupId], cancellationToken).ConfigureAwait(false))
+                .FirstOrDefault(plugin => plugin.Id == request.PluginId);
 
-        using IDisposable pauseScope = _pluginFilesMonitor.BeginUpdate(key);
+            using IDisposable pauseScope = _pluginFilesMonitor.BeginUpdate(key);
 
-        InstallationResult installation = await _installService.InstallAsync(
-            zipPackageFile,
-            request.ApplicationGroupId,
-            request.PluginId,
-            request.VersionId,
-            previousInstallation?.InstalledFiles ?? [],
-            previousInstallation?.InstalledFolders ?? [],
-            InstallationConflictPolicy.Defer,
-            cancellationToken);
-
-        // Files are recorded locally before the catalogue changes, so a failed save leaves the
-        // catalogue unchanged.
-        await _localRepository.AddAsync(
+            InstallationResult installation = await _installService.InstallAsync(
+                zipPackageFile,
                 request.ApplicationGroupId,
                 request.PluginId,
                 request.VersionId,
-                installation.InstalledFiles.ToList(),
-                installation.InstalledFolders.ToList(),
-                cancellationToken)
-                              .ConfigureAwait(false);
+                previousInstallation?.InstalledFiles ?? [],
+                previousInstallation?.InstalledFolders ?? [],
+                InstallationConflictPolicy.Defer,
+                cancellationToken);
 
-        _pluginCatalog.RecordInstallation(key, pluginVersion);
-
-        await _publisher.Publish(
-                new PluginInstalledNotification(
-                    key,
+            // Files are recorded locally before the catalogue changes, so a failed save leaves the
+            // catalogue unchanged.
+            await _localRepository.AddAsync(
+                    request.ApplicationGroupId,
+                    request.PluginId,
                     request.VersionId,
                     installation.InstalledFiles.ToList(),
                     installation.InstalledFolders.ToList(),
-                    request.IsAutoInstall,
-                    installation.Status),
-                cancellationToken)
-                        .ConfigureAwait(false);
+                    cancellationToken)
+                                  .ConfigureAwait(false);
+
+            _pluginCatalog.RecordInstallation(key, pluginVersion);
+
+            await _publisher.Publish(
+                    new PluginInstalledNotification(
+                        key,
+                        request.VersionId,
+                        installation.InstalledFiles.ToList(),
+                        installation.InstalledFolders.ToList(),
+                        request.IsAutoInstall,
+                        installation.Status),
+                    cancellationToken)
+                            .ConfigureAwait(false);
+        }
+        catch
+        {
+            // CancellationToken.None lets the failure notice go out even when the caller's token
+            // is what cancelled the install.
+            await _publisher.Publish(new PluginInstallationFailedNotification(key), CancellationToken.None)
+                            .ConfigureAwait(false);
+            throw;
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
+using TorleTix.NordeRo.Application.Plugins.Commands.Install;
 using TorleTix.NordeRo.Application.Plugins.Download;
 using TorleTix.NordeRo.Application.Plugins.Dtos;
 using TorleTix.NordeRo.Application.Plugins.Exceptions;
@@ -103,58 +104,70 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
                 cancellationToken)
             .ConfigureAwait(false);
 
-        // Step 3: Download the new package into the shared store.
-        string newPackageDirectory = await this.downloadService.DownloadPluginAsync(
-                request.PluginId,
-                request.VersionId,
-                cancellationToken);
-
-        // The monitor is told an update is in progress for this key, so file changes made by the
-        // swap are not treated as outside edits; disposal ends that state even if install or
-        // persistence throws.
-        using (this.pluginFilesMonitor.BeginUpdate(key))
+        try
         {
-            // The previous file and folder lists let the swap clean up the old version. Defer lets
-            // a conflicting install finish later instead of failing, and the result's Status
-            // reports which happened.
-            InstallationResult installation = await this.installService.InstallAsync(
-                    newPackageDirectory,
-                    request.ApplicationGroupId,
+            // Step 3: Download the new package into the shared store.
+            string newPackageDirectory = await this.downloadService.DownloadPluginAsync(
                     request.PluginId,
                     request.VersionId,
-                    previousInstallation.InstalledFiles,
-                    previousInstallation.InstalledFolders,
-                    InstallationConflictPolicy.Defer,
                     cancellationToken);
 
-            // The new version and file lists are recorded even when the install was deferred, so
-            // the stored row reflects the target version rather than what is on disk at this
-            // moment.
-            await this.localRepository.UpdateAsync(
-                    request.ApplicationGroupId,
-                    request.PluginId,
-                    request.VersionId,
-                    installation.InstalledFiles.ToList(),
-                    installation.InstalledFolders.ToList(),
-                    cancellationToken)
-                .ConfigureAwait(false);
+            // The monitor is told an update is in progress for this key, so file changes made by the
+            // swap are not treated as outside edits; disposal ends that state even if install or
+            // persistence throws.
+            using (this.pluginFilesMonitor.BeginUpdate(key))
+            {
+                // The previous file and folder lists let the swap clean up the old version. Defer lets
+                // a conflicting install finish later instead of failing, and the result's Status
+                // reports which happened.
+                InstallationResult installation = await this.installService.InstallAsync(
+                        newPackageDirectory,
+                        request.ApplicationGroupId,
+                        request.PluginId,
+                        request.VersionId,
+                        previousInstallation.InstalledFiles,
+                        previousInstallation.InstalledFolders,
+                        InstallationConflictPolicy.Defer,
+                        cancellationToken);
 
-            // Updated only after the repository write succeeds, so the in-memory catalog never
-            // advertises a version that failed to persist.
-            this.pluginCatalog.RecordInstallation(key, pluginVersion);
-
-            // Notify of successful update
-            await this.publisher
-                .Publish(
-                    new PluginUpdatedNotification(
-                        key,
+                // The new version and file lists are recorded even when the install was deferred, so
+                // the stored row reflects the target version rather than what is on disk at this
+                // moment.
+                await this.localRepository.UpdateAsync(
+                        request.ApplicationGroupId,
+                        request.PluginId,
                         request.VersionId,
                         installation.InstalledFiles.ToList(),
                         installation.InstalledFolders.ToList(),
-                        request.IsAutoUpdate,
-                        installation.Status),
-                    cancellationToken)
+                        cancellationToken)
+                    .ConfigureAwait(false);
+
+                // Updated only after the repository write succeeds, so the in-memory catalog never
+                // advertises a version that failed to persist.
+                this.pluginCatalog.RecordInstallation(key, pluginVersion);
+
+                // Notify of successful update
+                await this.publisher
+                    .Publish(
+                        new PluginUpdatedNotification(
+                            key,
+                            request.VersionId,
+                            installation.InstalledFiles.ToList(),
+                            installation.InstalledFolders.ToList(),
+                            request.IsAutoUpdate,
+                            installation.Status),
+                        cancellationToken)
+                    .ConfigureAwait(false);
+            }
+        }
+        catch
+        {
+            // CancellationToken.None lets the failure notice go out even when the caller's token
+            // is what cancelled the update.
+            await this.publisher
+                .Publish(new PluginInstallationFailedNotification(key), CancellationToken.None)
                 .ConfigureAwait(false);
+            throw;
         }
     }
 }
