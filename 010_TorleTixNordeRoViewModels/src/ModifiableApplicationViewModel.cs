@@ -28,7 +28,7 @@ public class ModifiableApplicationViewModel :
 
     public string? PluginPath
     {
-        get; set;
+        get; set => Set(ref field, value);
     }
 
     public RelayCommand SaveCommand

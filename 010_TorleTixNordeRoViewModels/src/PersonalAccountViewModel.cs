@@ -16,7 +16,7 @@ public class PersonalAccountViewModel :
 {
     private readonly IAuthenticationService _authenticationService;
     private readonly PluginListViewModel _pluginListViewModel;
-    private bool _isCloseOnClickAway;
+    private bool? _isCloseOnClickAway;
     private DialogHost? _dialogHost;
 
     public SignInViewModel SignInViewModel { get; private set; }
@@ -97,11 +97,10 @@ public class PersonalAccountViewModel :
         object? sender,
         EventArgs e)
     {
-        // If no sign-out happened first, the saved flag is still false and click-away closing is
-        // turned off.
-        if (_dialogHost is not null)
+        // Restored only when a sign-out saved it; otherwise click-away closing is left as it is.
+        if (_dialogHost is not null && _isCloseOnClickAway is { } isCloseOnClickAway)
         {
-            _dialogHost.SetCurrentValue(DialogHost.CloseOnClickAwayProperty, _isCloseOnClickAway);
+            _dialogHost.SetCurrentValue(DialogHost.CloseOnClickAwayProperty, isCloseOnClickAway);
         }
 
         RaiseProfileChanged();

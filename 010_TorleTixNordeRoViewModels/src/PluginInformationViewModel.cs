@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using TorleTix.NordeRo.Application.Plugins.Queries.GetPluginVersions;
 using TorleTix.NordeRo.Domain.Plugins;
+using TorleTix.UI;
 using TorleTix.UI.Common.Base;
 using TorleTix.UI.Extensions;
 using TorleTix.UI.Helpers.Attributes;
@@ -292,12 +293,21 @@ public class PluginInformationViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// async void lets this start from a property setter without awaiting; an exception thrown here
-    /// is not caught by the caller.
+    /// async void lets this start from a property setter without awaiting; a failed request is shown
+    /// in the error dialog, as a failed command is, since the caller cannot catch it.
     /// </summary>
     private async void LoadPluginVersions(PluginId pluginId)
     {
-        var result = await _mediator.Send(new GetPluginVersionsRequest { Id = pluginId });
+        List<PluginVersion> result;
+        try
+        {
+            result = await _mediator.Send(new GetPluginVersionsRequest { Id = pluginId });
+        }
+        catch (Exception e)
+        {
+            UserInteractionManager.ShowErrorDialog(e);
+            return;
+        }
 
         // The versions are matched to the plugin current when the response arrives, which may
         // differ from the one they were requested for if Plugin changed meanwhile; the newest

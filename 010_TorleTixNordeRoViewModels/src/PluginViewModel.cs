@@ -114,9 +114,14 @@ public class PluginViewModel : BaseViewModel
             PluginId = Id,
             VersionId = LastAvailableVersion!.Id
         };
-        // If Send throws, the in-progress flag is not cleared here and the view model stays busy.
-        await _mediator.Send(request);
-        IsPluginOperationInProgress = false;
+        try
+        {
+            await _mediator.Send(request);
+        }
+        finally
+        {
+            IsPluginOperationInProgress = false;
+        }
     }
 
     #endregion
@@ -140,8 +145,14 @@ public class PluginViewModel : BaseViewModel
             PluginId = Id,
             VersionId = LastAvailableVersion!.Id
         };
-        await _mediator.Send(request);
-        IsPluginOperationInProgress = false;
+        try
+        {
+            await _mediator.Send(request);
+        }
+        finally
+        {
+            IsPluginOperationInProgress = false;
+        }
     }
 
     #endregion
@@ -190,8 +201,10 @@ public class PluginViewModel : BaseViewModel
 
             await ShowDialogHost(dialog);
         }
-
-        IsPluginOperationInProgress = false;
+        finally
+        {
+            IsPluginOperationInProgress = false;
+        }
     }
 
     #endregion
@@ -212,8 +225,14 @@ public class PluginViewModel : BaseViewModel
             ApplicationGroupId = ApplicationGroupId,
             PluginId = Id
         };
-        await _mediator.Send(request);
-        IsPluginOperationInProgress = false;
+        try
+        {
+            await _mediator.Send(request);
+        }
+        finally
+        {
+            IsPluginOperationInProgress = false;
+        }
     }
 
     #endregion

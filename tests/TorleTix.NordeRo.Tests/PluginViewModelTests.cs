@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Reflection;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using TorleTix.NordeRo.Application.ProductGroups.Dtos;
@@ -127,6 +129,34 @@ public class PluginViewModelTests
 
         plugin.IsPluginOperationInProgress = false;
         Assert.True(plugin.UpdateCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public async Task A_failed_operation_ends_and_frees_the_commands()
+    {
+        var plugin = Plugin(outdated: true);
+
+        // The mediator knows no handler, so every request fails. The commands' bodies are called
+        // directly: the command itself, like Reinstall's dialog, needs WPF.
+        foreach (var operation in new[] { "Install", "Update", "Remove" })
+        {
+            var body = typeof(PluginViewModel).GetMethod(operation, BindingFlags.NonPublic | BindingFlags.Instance)!;
+            await Assert.ThrowsAsync<InvalidOperationException>(() => (Task)body.Invoke(plugin, null)!);
+            Assert.False(plugin.IsBusy, operation);
+        }
+    }
+
+    [Fact]
+    public void The_plugin_path_editor_shows_the_path_of_the_application_it_is_given()
+    {
+        var editor = new ModifiableApplicationViewModel();
+        var changed = new List<string?>();
+        ((INotifyPropertyChanged)editor).PropertyChanged += (_, args) => changed.Add(args.PropertyName);
+
+        editor.ModifiableApplication = new ModifiableApplication { Id = new(Guid.NewGuid()), Name = "Revit", PluginPath = "addins" };
+
+        Assert.Equal("addins", editor.PluginPath);
+        Assert.Contains(nameof(ModifiableApplicationViewModel.PluginPath), changed);
     }
 
     [Fact]
