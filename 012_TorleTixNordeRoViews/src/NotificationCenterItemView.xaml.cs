@@ -46,11 +46,12 @@ public partial class NotificationCenterItemView : UserControl
     }
 
     /// <summary>
-    /// A hidden item that becomes visible raises no ScrollChanged, so check here too.
+    /// A hidden item that becomes visible raises no ScrollChanged, so check here too, once layout
+    /// has placed it.
     /// </summary>
     private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        CheckVisibility();
+        Dispatcher.BeginInvoke(new Action(CheckVisibility), System.Windows.Threading.DispatcherPriority.Loaded);
     }
 
     private void OnScrollChanged(object sender, ScrollChangedEventArgs e)
@@ -60,19 +61,22 @@ public partial class NotificationCenterItemView : UserControl
 
     private void CheckVisibility()
     {
-        // An item with no enclosing ScrollContentPresenter is never marked read.
-        if (_markAsReadStarted || _scrollContentPresenter is null)
+        // An item that is not shown, or has no enclosing ScrollContentPresenter, is never marked
+        // read.
+        if (_markAsReadStarted || _scrollContentPresenter is null || !IsVisible)
             return;
 
         if (DataContext is not NotificationCenterItemViewModel vm || vm.IsRead)
             return;
 
-        // Any overlap between the item's bounds in presenter coordinates and the presenter's own
-        // area counts as in view.
+        // Only an overlap with some area between the item's bounds in presenter coordinates and the
+        // presenter's own area counts as in view; a zero-size item or presenter is not.
         var bounds = TransformToAncestor(_scrollContentPresenter).TransformBounds(new Rect(new Point(0, 0), RenderSize));
         var viewport = new Rect(new Point(0, 0), _scrollContentPresenter.RenderSize);
 
-        if (!bounds.IntersectsWith(viewport))
+        bounds.Intersect(viewport);
+
+        if (bounds.IsEmpty || bounds.Width == 0 || bounds.Height == 0)
             return;
 
         _markAsReadStarted = true;

@@ -23,6 +23,7 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
     private ICollectionView? _collectionView;
     private INotifyCollectionChanged? _notifyingSource;
     private IEnumerable? _subscribedSource;
+    private readonly List<PluginViewModel> _subscribedPlugins = [];
 
     protected override void OnAttached()
     {
@@ -59,6 +60,11 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
             listCollectionView.CustomSort = PluginCardComparer.Instance;
         }
 
+        // Kept separately from _notifyingSource so that cleanup can walk the same collection that
+        // was subscribed, even after ItemsSource changes.
+        _subscribedSource = AssociatedObject.ItemsSource;
+        SubscribeToPluginStatusChanges(_subscribedSource);
+
         // Without change notifications, items added later are never hooked, so the order only
         // updates for cards present when the source was set.
         if (AssociatedObject.ItemsSource is not INotifyCollectionChanged notifyingSource)
@@ -68,11 +74,6 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
 
         _notifyingSource = notifyingSource;
         _notifyingSource.CollectionChanged += OnSourceCollectionChanged;
-
-        // Kept separately from _notifyingSource so that cleanup can walk the same collection that
-        // was subscribed, even after ItemsSource changes.
-        _subscribedSource = AssociatedObject.ItemsSource;
-        SubscribeToPluginStatusChanges(_subscribedSource);
     }
 
     private void OnSourceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs eventArgs)
@@ -82,10 +83,15 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
 
         if (eventArgs.Action == NotifyCollectionChangedAction.Reset)
         {
-            // A Reset carries no OldItems or NewItems, so every current item is re-subscribed; the
-            // unsubscribe first keeps items that were already hooked from getting a second
-            // handler.
-            UnsubscribeFromPluginStatusChanges(_subscribedSource);
+            // A Reset carries no OldItems or NewItems, and the items it removed are no longer in the
+            // source, so every plugin hooked so far is unhooked and every current item is
+            // re-subscribed.
+            foreach (var plugin in _subscribedPlugins)
+            {
+                plugin.PropertyChanged -= OnPluginPropertyChanged;
+            }
+
+            _subscribedPlugins.Clear();
             SubscribeToPluginStatusChanges(_subscribedSource);
         }
     }
@@ -105,6 +111,7 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
             }
 
             plugin.PropertyChanged += OnPluginPropertyChanged;
+            _subscribedPlugins.Add(plugin);
         }
     }
 
@@ -146,6 +153,7 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
             }
 
             plugin.PropertyChanged -= OnPluginPropertyChanged;
+            _subscribedPlugins.Remove(plugin);
         }
     }
 
