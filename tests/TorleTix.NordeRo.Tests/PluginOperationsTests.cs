@@ -163,6 +163,39 @@ public class PluginOperationsTests
     }
 
     [Fact]
+    public async Task A_plugin_folder_swapped_during_an_update_does_not_stop_the_monitor()
+    {
+        await using var host = await CreateHostAsync();
+        var monitor = host.Get<IPluginFilesMonitor>();
+        var parent = Path.Combine(Revit2025Addins, "Vendor");
+        var folder = Path.Combine(parent, "ViewTemplates");
+        Directory.CreateDirectory(folder);
+
+        // An update swaps whole folders: the watched parent comes and goes while the list is replaced.
+        using var stop = new CancellationTokenSource();
+        var swapping = Task.Run(() =>
+        {
+            while (!stop.IsCancellationRequested)
+            {
+                try { Directory.Delete(parent, true); } catch (IOException) { }
+                Directory.CreateDirectory(folder);
+            }
+        });
+        using (monitor.BeginUpdate(ViewTemplates))
+        {
+            for (var replaced = 0; replaced < 200; replaced++)
+            {
+                monitor.Replace(ViewTemplates, [Path.Combine(folder, "main.txt")], [folder]);
+            }
+
+            await stop.CancelAsync();
+            await swapping;
+        }
+
+        Assert.True(host.Get<IPluginInstallationIntegrityState>().IsBroken(ViewTemplates));
+    }
+
+    [Fact]
     public async Task A_locked_file_defers_the_install_until_free_or_rolls_it_back()
     {
         await using var host = await CreateHostAsync();

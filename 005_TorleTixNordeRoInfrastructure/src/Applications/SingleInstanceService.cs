@@ -58,15 +58,23 @@ public class SingleInstanceService : ISingleInstanceService
                     PipeName,
                     PipeDirection.In);
 
-                await server.WaitForConnectionAsync();
+                try
+                {
+                    await server.WaitForConnectionAsync();
 
-                using var reader = new StreamReader(server, Encoding.UTF8);
+                    using var reader = new StreamReader(server, Encoding.UTF8);
 
-                // ReadToEnd returns only after the client closes its end, so one connection
-                // carries exactly one message.
-                var message = await reader.ReadToEndAsync();
+                    // ReadToEnd returns only after the client closes its end, so one connection
+                    // carries exactly one message.
+                    var message = await reader.ReadToEndAsync();
 
-                OnMessage(message);
+                    OnMessage(message);
+                }
+                catch (Exception)
+                {
+                    // A broken connection or a failed activation loses only this message; the
+                    // next pass listens again.
+                }
             }
         });
     }

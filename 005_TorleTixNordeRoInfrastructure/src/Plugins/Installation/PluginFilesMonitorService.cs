@@ -237,7 +237,8 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
             snapshot = new PluginSnapshot(
                 trackedPlugin,
                 trackedPlugin.ManifestRevision,
-                [.. trackedPlugin.Files]);
+                [.. trackedPlugin.Files],
+                ++revision);
         }
 
         // File checks run outside the lock so slow disk access does not block event handlers or
@@ -260,6 +261,13 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
             // reconciles again once the last session closes.
             if (activeUpdates.ContainsKey(key))
                 return;
+
+            // A check that started before one already applied read the disk earlier, so its
+            // result is older and is dropped.
+            if (snapshot.CheckRevision < trackedPlugin.AppliedCheckRevision)
+                return;
+
+            trackedPlugin.AppliedCheckRevision = snapshot.CheckRevision;
 
             if (trackedPlugin.IsBroken != isBroken)
             {
@@ -418,7 +426,7 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
                 watchers.Add(root, CreateWatcher(root));
             }
             catch (Exception exception) when (
-                exception is IOException or UnauthorizedAccessException)
+                exception is IOException or UnauthorizedAccessException or ArgumentException)
             {
                 logger.LogWarning(
                     exception,
@@ -529,7 +537,8 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
     {
         // The search climbs to the nearest existing ancestor, so a deleted folder's parent still
         // gets a watcher.
-        while (directoryPath is not null)
+        while (directoryPath is not null &&
+               !directoryPath.Equals(Path.GetPathRoot(directoryPath), StringComparison.OrdinalIgnoreCase))
         {
             directoryPath = NormalizeDirectoryPath(directoryPath);
 
@@ -584,6 +593,8 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
 
         public long ManifestRevision { get; set; }
 
+        public long AppliedCheckRevision { get; set; }
+
         public bool IsBroken { get; set; }
 
         public bool PublishedIsBroken { get; set; }
@@ -599,7 +610,8 @@ public sealed class PluginFilesMonitorService : BackgroundService, IPluginFilesM
     private sealed record PluginSnapshot(
         TrackedPlugin Plugin,
         long ManifestRevision,
-        string[] Files);
+        string[] Files,
+        long CheckRevision);
 
     private sealed class UpdateSession : IDisposable
     {
