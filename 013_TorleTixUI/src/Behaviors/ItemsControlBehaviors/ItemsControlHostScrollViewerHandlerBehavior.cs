@@ -61,6 +61,7 @@ namespace TorleTix.UI.Behaviors.ItemsControlBehaviors
 		protected override void OnDetaching()
 		{
 			base.OnDetaching();
+			OnUnloaded(AssociatedObject, new RoutedEventArgs());
 			AssociatedObject.Loaded -= OnLoaded;
 			AssociatedObject.Unloaded -= OnUnloaded;
 		}

@@ -44,6 +44,8 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
     protected override void OnDetaching()
     {
         base.OnDetaching();
+        UnsubscribeToItemContainersVisibility();
+        OnUnloaded(AssociatedObject, new RoutedEventArgs());
         AssociatedObject.Loaded -= OnLoaded;
         AssociatedObject.Unloaded -= OnUnloaded;
         AssociatedObject.ItemContainerGenerator.ItemsChanged -= OnGeneratorItemsChanged;
@@ -108,13 +110,15 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
         {
             return;
         }
+        // Containers generated after the presenter loaded are subscribed here.
+        SubscribeToItemContainersVisibility();
         Dispatcher.InvokeAsync(UpdateContentPresenterVisibility, System.Windows.Threading.DispatcherPriority.Render);
     }
 
     private void OnItemsPresenterLoaded(object sender, RoutedEventArgs e)
     {
-        // Only containers that already exist are subscribed, so containers generated later do not
-        // raise visibility updates through this path.
+        // Containers that already exist are subscribed here; those generated later are subscribed
+        // when the generator reports them.
         SubscribeToItemContainersVisibility();
         UpdateContentPresenterVisibility();
     }
@@ -138,6 +142,8 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
             {
                 continue;
             }
+            // Removed first, so that a container subscribed before is not subscribed twice.
+            element.IsVisibleChanged -= OnItemContainersVisibilityChanged;
             element.IsVisibleChanged += OnItemContainersVisibilityChanged;
         }
     }

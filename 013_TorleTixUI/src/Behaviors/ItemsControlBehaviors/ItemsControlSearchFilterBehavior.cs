@@ -87,11 +87,17 @@ public class ItemsControlSearchFilterBehavior : Behavior<ItemsControl>
         _itemsSourceDescriptor.RemoveValueChanged(AssociatedObject, OnTemplateChanged);
         _itemsSourceDescriptor.RemoveValueChanged(AssociatedObject, OnItemsSourceChanged);
         AssociatedObject.Loaded -= OnLoaded;
+        _textBox.TextChanged -= OnTextBoxTextChanged;
+        if (_collectionView is not null)
+            _collectionView.CurrentChanged -= OnCollectionViewCurrentChanged;
+        UnsubscribeFromCollectionChanges();
         _filterTimer?.Dispose();
     }
 
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
+        // Removed first, so that a repeated Loaded keeps a single subscription.
+        _textBox.TextChanged -= OnTextBoxTextChanged;
         _textBox.TextChanged += OnTextBoxTextChanged;
         // Starts with an empty filter, which lets every item through under the default predicate.
         ApplyFilter(string.Empty);
@@ -169,6 +175,9 @@ public class ItemsControlSearchFilterBehavior : Behavior<ItemsControl>
         // UI thread.
         Dispatcher.Invoke(() =>
         {
+            // Without an ItemsSource there is no view yet; the filter is applied when one is set.
+            if (_collectionView is null)
+                return;
             _collectionView.Filter = obj => IsPass(obj, filterText);
             _collectionView.Refresh();
         });

@@ -23,8 +23,9 @@ public class ItemsControlSortBehavior : Behavior<ItemsControl>
     private static void OnListSortDirectionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var behavior = (ItemsControlSortBehavior)d;
-        // Before Loaded, changes are skipped, because OnLoaded applies the current values then.
-        if (!behavior.AssociatedObject.IsLoaded)
+        // Before attach or Loaded, changes are skipped, because OnLoaded applies the current values
+        // then.
+        if (behavior.AssociatedObject?.IsLoaded != true)
         {
             return;
         }
@@ -40,7 +41,7 @@ public class ItemsControlSortBehavior : Behavior<ItemsControl>
     private static void OnSortPropertyNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var behavior = (ItemsControlSortBehavior)d;
-        if (!behavior.AssociatedObject.IsLoaded)
+        if (behavior.AssociatedObject?.IsLoaded != true)
         {
             return;
         }
@@ -64,6 +65,11 @@ public class ItemsControlSortBehavior : Behavior<ItemsControl>
     private void SetSort()
     {
         var collectionView = CollectionViewSource.GetDefaultView(AssociatedObject.ItemsSource);
+        // Without an ItemsSource there is no view to sort.
+        if (collectionView is null)
+        {
+            return;
+        }
         // Clearing first replaces any previous sort rather than adding to it, so at most one
         // description is active.
         collectionView.SortDescriptions.Clear();
