@@ -79,9 +79,13 @@ namespace TorleTix.UI.Themes.Controls
         public ItemSelector()
         {
             // The click handler is attached only while the control is loaded. Pairing it with
-            // Unloaded keeps one subscription across repeated load/unload. This relies on the
-            // template having been applied before Loaded.
-            Loaded += (_, _) => SubscribeEvents();
+            // Unloaded keeps one subscription across repeated load/unload. The template is applied
+            // first, since a control loaded while collapsed has not been measured yet.
+            Loaded += (_, _) =>
+            {
+                ApplyTemplate();
+                SubscribeEvents();
+            };
             Unloaded += (_, _) => UnsubscribeEvents();
         }
 

@@ -11,7 +11,7 @@ public partial class ItemsSelector
     {
         foreach (var item in SelectableItemsSource)
             item.IsSelected = true;
-        _selectablePropertyValuesCollectionView.Refresh();
+        _selectablePropertyValuesCollectionView?.Refresh();
     }
 
     /// <summary>
@@ -22,6 +22,6 @@ public partial class ItemsSelector
     {
         foreach (var item in SelectableItemsSource)
             item.IsSelected = false;
-        _selectablePropertyValuesCollectionView.Refresh();
+        _selectablePropertyValuesCollectionView?.Refresh();
     }
 }

@@ -232,9 +232,11 @@ public partial class ItemsSelector : Control
     public ItemsSelector()
     {
         // Group states are derived from SelectedItems before SubscribeEvents. On first load, these
-        // assignments then reach no IsSelected handler.
+        // assignments then reach no IsSelected handler. The template is applied first, since a
+        // control loaded while collapsed has not been measured yet and would lack its parts.
         Loaded += (_, _) =>
         {
+            ApplyTemplate();
             SetSelectionToSelectableItems();
             SubscribeEvents();
         };
@@ -308,7 +310,7 @@ public partial class ItemsSelector : Control
     /// A refresh is enough here: SearchPredicate reads the check box state itself.
     /// </summary>
     private void OnIsOnlySelectedCheckBoxIsCheckedChanged(object sender, RoutedEventArgs e)
-        => _selectablePropertyValuesCollectionView.Refresh();
+        => _selectablePropertyValuesCollectionView?.Refresh();
 
     /// <summary>
     /// Checked and unchecked groups swap, and indeterminate (null) groups stay null. Each flip on a
@@ -318,7 +320,7 @@ public partial class ItemsSelector : Control
     {
         foreach(var item in SelectableItemsSource)
             item.IsSelected = item.IsSelected is null ? null : !item.IsSelected;
-        _selectablePropertyValuesCollectionView.Refresh();
+        _selectablePropertyValuesCollectionView?.Refresh();
     }
 
 
@@ -508,11 +510,11 @@ public partial class ItemsSelector : Control
             foreach (var item in _propertyValueWithItems.Where(x => x.Value.Contains(obj)))
             {
                 item.Value.Remove(obj!);
+                SelectedItems.Remove(obj!);
                 if (item.Value.Count >= 1)
                     continue;
                 _propertyValueWithItems.Remove(item.Key);
                 SelectableItemsSource.Remove(item.Key);
-                SelectedItems.Remove(obj!);
                 break;
             }
         }
