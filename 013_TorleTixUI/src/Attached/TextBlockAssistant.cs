@@ -61,9 +61,13 @@ namespace TorleTix.UI.Attached
                 else
                 {
                     // The highlight brush is looked up from the window's resources, so this branch
-                    // needs the block to be in a window.
+                    // needs the block to be in a window; outside one the text stays plain.
                     var window = Window.GetWindow(textBlock);
-                    if (window is null) return;
+                    if (window is null)
+                    {
+                        textBlock.Inlines.Add(new Run(text));
+                        return;
+                    }
 
                     var lastIndex = 0;
 

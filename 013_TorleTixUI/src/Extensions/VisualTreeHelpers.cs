@@ -160,13 +160,17 @@ public static partial class VisualTreeHelpers
     /// <param name="child"></param>
     public static void AddChild(this UIElement uiElement, object child)
     {
-        // A UIElement child goes only into a Panel, Decorator or Popup. Any other child, null
-        // included, goes only into a ContentControl. Every other pairing does nothing.
+        // A UIElement child goes into a Panel, ContentControl, Decorator or Popup. Any other child,
+        // null included, goes only into a ContentControl. Every other pairing does nothing.
         if (child is UIElement childElement)
             switch (uiElement)
             {
                 case Panel childrenPanel:
                     childrenPanel.Children.Add(childElement);
+                    break;
+
+                case ContentControl contentControl:
+                    contentControl.Content = childElement;
                     break;
 
                 case Decorator decorator:

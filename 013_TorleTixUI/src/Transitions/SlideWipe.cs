@@ -86,6 +86,7 @@ namespace TorleTix.UI.Transitions
             // 200–400 ms segment.
             easeStoryBoardX.KeyFrames.Add(new EasingDoubleKeyFrame(0, _mid) { EasingFunction = _ease });
             easeStoryBoardX.KeyFrames.Add(new EasingDoubleKeyFrame(fromX, _end) { EasingFunction = _ease });
+            easeStoryBoardX.Completed += (_, _) => fromSlide.RenderTransform = null;
 
             var easeStoryBoardY = new DoubleAnimationUsingKeyFrames();
             easeStoryBoardY.KeyFrames.Add(new EasingDoubleKeyFrame(0, _start));
@@ -98,6 +99,7 @@ namespace TorleTix.UI.Transitions
             restoreEaseStoryBoardX.KeyFrames.Add(new EasingDoubleKeyFrame(toX, _start));
             restoreEaseStoryBoardX.KeyFrames.Add(new EasingDoubleKeyFrame(toX, _mid) { EasingFunction = _ease });
             restoreEaseStoryBoardX.KeyFrames.Add(new EasingDoubleKeyFrame(0, _end) { EasingFunction = _ease });
+            restoreEaseStoryBoardX.Completed += (_, _) => toSlide.RenderTransform = null;
 
             var restoreEaseStoryBoardY = new DoubleAnimationUsingKeyFrames();
             restoreEaseStoryBoardY.KeyFrames.Add(new EasingDoubleKeyFrame(toY, _start));

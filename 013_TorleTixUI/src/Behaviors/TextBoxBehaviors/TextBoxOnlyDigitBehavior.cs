@@ -76,7 +76,7 @@ namespace TorleTix.UI.Behaviors.TextBoxBehaviors
 				{
 					if (!char.IsDigit(originalText[i]) && originalText[i] != _decimalSeparator)
 						caretAdjustment--;
-					else if (originalText[i] == _decimalSeparator && filteredText.Count(c => c == _decimalSeparator) > 1)
+					else if (originalText[i] == _decimalSeparator && originalText[..i].Contains(_decimalSeparator))
 						caretAdjustment--;
 				}
 

@@ -52,8 +52,8 @@ namespace TorleTix.UI.Themes.Controls
         protected override void OnMaximumChanged(double oldMaximum, double newMaximum)
         {
             base.OnMaximumChanged(oldMaximum, newMaximum);
-            // Uses the invariant culture, so 2.5 always shows as "2.5".
-            SetValue(MAXIMUM_TEXT_PROPERTY_KEY, newMaximum.ToString(CultureInfo.InvariantCulture));
+            // Uses the current culture, as ValueText does, so both show the same decimal separator.
+            SetValue(MAXIMUM_TEXT_PROPERTY_KEY, newMaximum.ToString(CultureInfo.CurrentCulture));
             UpdateIsDoneTemplate();
         }
 

@@ -29,8 +29,9 @@ public class Message : Control
     public Message()
     {
         // OnMessageTypeChanged never runs for the default type, so the constructor sets its icon
-        // directly. It also coerces Header, whose default is null, to the type-based caption.
-        Icon = GetIconKind(DefaultMessageType);
+        // as a current value, which a style setter still overrides. It also coerces Header, whose
+        // default is null, to the type-based caption.
+        SetCurrentValue(IconProperty, GetIconKind(DefaultMessageType));
         CoerceValue(HeaderProperty);
     }
 
