@@ -1,5 +1,5 @@
 using TorleTix.NordeRo.Domain.ModifiableApplications;
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 using TorleTix.UI.Commands;
 using TorleTix.UI.Common.Base;
 using TorleTix.UI.Helpers.Attributes;

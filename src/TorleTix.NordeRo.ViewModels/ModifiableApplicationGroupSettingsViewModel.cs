@@ -1,4 +1,4 @@
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 using TorleTix.NordeRo.Application.Desktop;
 using TorleTix.NordeRo.Application.ModifiableApplications;
 using TorleTix.NordeRo.Application.ModifiableApplications.Commands.LaunchApplication;

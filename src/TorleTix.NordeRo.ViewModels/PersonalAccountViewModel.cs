@@ -5,7 +5,7 @@ using TorleTix.NordeRo.Licensing.UI.ViewModels;
 using TorleTix.UI.Common.Base;
 using TorleTix.UI.Commands;
 using TorleTix.UI.Helpers.Attributes;
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 
 namespace TorleTix.NordeRo.ViewModels;
 

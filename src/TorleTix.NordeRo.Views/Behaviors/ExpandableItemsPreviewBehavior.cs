@@ -6,7 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.NordeRo.Views.Behaviors;
 

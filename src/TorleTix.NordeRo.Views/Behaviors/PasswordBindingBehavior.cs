@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.NordeRo.Views.Behaviors;
 

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using TorleTix.NordeRo.ViewModels;
 using TorleTix.NordeRo.ViewModels.Helpers;
 using TorleTix.UI.Common.Base;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.NordeRo.Views.Behaviors;
 

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TorleTix.UI.Behaviors.ItemsControlBehaviors;
 using TorleTix.UI.Extensions;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.UI.Attached
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TorleTix.UI.Behaviors.TextBoxBehaviors;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.UI.Attached
 {

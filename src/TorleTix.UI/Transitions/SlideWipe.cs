@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using TorleTix.MaterialDesignThemes.Wpf.Transitions;
+using MaterialDesignThemes.Wpf.Transitions;
 
 namespace TorleTix.UI.Transitions
 {

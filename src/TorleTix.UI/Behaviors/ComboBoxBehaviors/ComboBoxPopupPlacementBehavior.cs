@@ -1,4 +1,4 @@
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using TorleTix.UI.Components;
 
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,7 @@ using TorleTix.UI.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Media;
 
 namespace TorleTix.UI.Behaviors.ItemsControlBehaviors

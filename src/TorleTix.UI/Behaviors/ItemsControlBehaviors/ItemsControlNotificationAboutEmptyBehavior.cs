@@ -2,7 +2,7 @@ using static TorleTix.UI.Constants;
 
 using TorleTix.UI.Extensions;
 
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 using System;
 using System.Windows;

@@ -1,6 +1,6 @@
 using System.Windows.Controls.Primitives;
 using System.Windows;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 
 namespace TorleTix.UI.Behaviors.PopupBehaviors
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using TorleTixMicrosoft.Xaml.Behaviors;
+using Microsoft.Xaml.Behaviors;
 using System.Globalization;
 
 namespace TorleTix.UI.Behaviors.TextBoxBehaviors

@@ -1,4 +1,4 @@
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 using TorleTix.UI.Common.Args.Dialog;
 using TorleTix.UI.Common.Args.Message;
 using TorleTix.UI.Helpers.Factories;

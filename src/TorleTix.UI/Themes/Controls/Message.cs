@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 using TorleTix.UI.Common.Enums;
 
 namespace TorleTix.UI.Themes.Controls;

@@ -1,4 +1,4 @@
-using TorleTix.MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf;
 using TorleTix.UI.Common.Enums;
 using TorleTix.UI.Themes.Controls;
 using System.Windows;

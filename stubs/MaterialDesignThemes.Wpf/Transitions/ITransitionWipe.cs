@@ -1,8 +1,7 @@
-// Stand-in for MaterialDesignThemes.Wpf.Transitions.ITransitionWipe, renamed
-// TorleTix.MaterialDesignThemes.Wpf (the package is not served here).
+// Stand-in for MaterialDesignThemes.Wpf.Transitions.ITransitionWipe (the package is not served here).
 using System.Windows;
 
-namespace TorleTix.MaterialDesignThemes.Wpf.Transitions;
+namespace MaterialDesignThemes.Wpf.Transitions;
 
 /// <summary>
 /// An animation that replaces one slide with another.

@@ -1,10 +1,9 @@
-// Stand-in for MaterialDesignThemes.Wpf.Snackbar, renamed TorleTix.MaterialDesignThemes.Wpf (the
-// package is not served here). It shows the current message of its MessageQueue; its template in
+// Stand-in for MaterialDesignThemes.Wpf.Snackbar (the package is not served here). It shows the current message of its MessageQueue; its template in
 // Themes/Generic.xaml hides it while there is none.
 using System.Windows;
 using System.Windows.Controls;
 
-namespace TorleTix.MaterialDesignThemes.Wpf;
+namespace MaterialDesignThemes.Wpf;
 
 /// <summary>
 /// A bar that shows the messages of a <see cref="SnackbarMessageQueue"/>.

@@ -1,10 +1,9 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Behavior, renamed TorleTixMicrosoft.Xaml.Behaviors (the
-// package is not served here). A behavior is Animatable, so it can hold dependency properties,
+// Stand-in for Microsoft.Xaml.Behaviors.Behavior (the package is not served here). A behavior is Animatable, so it can hold dependency properties,
 // bindings and animations of its own, and it is attached to one object at a time.
 using System.Windows;
 using System.Windows.Media.Animation;
 
-namespace TorleTixMicrosoft.Xaml.Behaviors;
+namespace Microsoft.Xaml.Behaviors;
 
 /// <summary>
 /// Adds behaviour to the object it is attached to through <see cref="Interaction.GetBehaviors"/>.

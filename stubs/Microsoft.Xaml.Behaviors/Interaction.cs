@@ -1,8 +1,7 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Interaction, renamed TorleTixMicrosoft.Xaml.Behaviors (the
-// package is not served here).
+// Stand-in for Microsoft.Xaml.Behaviors.Interaction (the package is not served here).
 using System.Windows;
 
-namespace TorleTixMicrosoft.Xaml.Behaviors;
+namespace Microsoft.Xaml.Behaviors;
 
 /// <summary>
 /// Holds the behaviors of any object as an attached collection; in XAML,

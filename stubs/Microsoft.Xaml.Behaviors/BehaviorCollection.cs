@@ -1,9 +1,8 @@
-// Stand-in for Microsoft.Xaml.Behaviors.BehaviorCollection, renamed TorleTixMicrosoft.Xaml.Behaviors
-// (the package is not served here).
+// Stand-in for Microsoft.Xaml.Behaviors.BehaviorCollection (the package is not served here).
 using System.Collections.Specialized;
 using System.Windows;
 
-namespace TorleTixMicrosoft.Xaml.Behaviors;
+namespace Microsoft.Xaml.Behaviors;
 
 /// <summary>
 /// The behaviors of one object: a behavior added is attached to that object, one removed is

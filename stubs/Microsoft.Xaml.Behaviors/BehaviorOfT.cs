@@ -1,8 +1,7 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Behavior<T>, renamed TorleTixMicrosoft.Xaml.Behaviors (the
-// package is not served here).
+// Stand-in for Microsoft.Xaml.Behaviors.Behavior<T> (the package is not served here).
 using System.Windows;
 
-namespace TorleTixMicrosoft.Xaml.Behaviors;
+namespace Microsoft.Xaml.Behaviors;
 
 /// <summary>
 /// A behavior that can only be attached to a <typeparamref name="T"/>.

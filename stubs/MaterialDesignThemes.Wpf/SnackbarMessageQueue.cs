@@ -1,9 +1,8 @@
-// Stand-in for MaterialDesignThemes.Wpf.SnackbarMessageQueue, renamed
-// TorleTix.MaterialDesignThemes.Wpf (the package is not served here). Messages are shown one after
+// Stand-in for MaterialDesignThemes.Wpf.SnackbarMessageQueue (the package is not served here). Messages are shown one after
 // another, each for the queue's duration, by every Snackbar bound to the queue.
 using System.ComponentModel;
 
-namespace TorleTix.MaterialDesignThemes.Wpf;
+namespace MaterialDesignThemes.Wpf;
 
 /// <summary>
 /// A first-in first-out queue of snackbar messages.

@@ -1,6 +1,5 @@
-// Stand-in for MaterialDesignThemes.Wpf.Transitions.IZIndexController, renamed
-// TorleTix.MaterialDesignThemes.Wpf (the package is not served here).
-namespace TorleTix.MaterialDesignThemes.Wpf.Transitions;
+// Stand-in for MaterialDesignThemes.Wpf.Transitions.IZIndexController (the package is not served here).
+namespace MaterialDesignThemes.Wpf.Transitions;
 
 /// <summary>
 /// Orders slides for drawing.

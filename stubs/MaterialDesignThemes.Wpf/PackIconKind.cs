@@ -1,6 +1,5 @@
-// Stand-in for MaterialDesignThemes.Wpf.PackIconKind, renamed TorleTix.MaterialDesignThemes.Wpf (the
-// package is not served here). Only the icons the program uses.
-namespace TorleTix.MaterialDesignThemes.Wpf;
+// Stand-in for MaterialDesignThemes.Wpf.PackIconKind (the package is not served here). Only the icons the program uses.
+namespace MaterialDesignThemes.Wpf;
 
 /// <summary>
 /// The icons a <see cref="PackIcon"/> can show.

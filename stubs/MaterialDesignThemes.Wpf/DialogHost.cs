@@ -1,12 +1,11 @@
-// Stand-in for MaterialDesignThemes.Wpf.DialogHost, renamed TorleTix.MaterialDesignThemes.Wpf (the
-// package is not served here). A DialogHost shows its Content and, while a dialog is open, an
+// Stand-in for MaterialDesignThemes.Wpf.DialogHost (the package is not served here). A DialogHost shows its Content and, while a dialog is open, an
 // overlay with the dialog's content on top of it. Dialogs are opened and closed from code by the
 // Identifier of a loaded DialogHost.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace TorleTix.MaterialDesignThemes.Wpf;
+namespace MaterialDesignThemes.Wpf;
 
 /// <summary>
 /// Hosts modal dialogs over its content.

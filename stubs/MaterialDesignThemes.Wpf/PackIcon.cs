@@ -1,10 +1,9 @@
-// Stand-in for MaterialDesignThemes.Wpf.PackIcon, renamed TorleTix.MaterialDesignThemes.Wpf (the
-// package is not served here). The real control draws vector paths; this one shows a Unicode symbol
+// Stand-in for MaterialDesignThemes.Wpf.PackIcon (the package is not served here). The real control draws vector paths; this one shows a Unicode symbol
 // for each kind, in the control's Foreground and FontSize.
 using System.Windows;
 using System.Windows.Controls;
 
-namespace TorleTix.MaterialDesignThemes.Wpf;
+namespace MaterialDesignThemes.Wpf;
 
 /// <summary>
 /// Shows the icon named by <see cref="Kind"/>.
