@@ -3,7 +3,6 @@ using TorleTix.UI.Themes.Controls;
 using TorleTix.UI.Themes.Controls.Base;
 using Microsoft.Extensions.DependencyInjection;
 
-// ReSharper disable once CheckNamespace
 namespace TorleTix.NordeRo.ViewModels.DependencyInjection;
 
 public static class ViewModelsServicesRegistration
