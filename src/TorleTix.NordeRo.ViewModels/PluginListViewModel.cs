@@ -34,11 +34,11 @@ public class PluginListViewModel : BaseViewModel
     private readonly HashSet<PluginInstallationKey> _processedPlugins = new();
     private Guid? _accessSessionId;
     private int _loadVersion;
-    private List<ModifiableApplicationGroupId>? _applicationGroupId;
+    private List<ModifiableApplicationGroupId>? _applicationGroupIds;
     private ObservableCollection<PluginCardViewModel>? _list;
-    private string? _spaceUID;
-    private string? _name;
-    private bool _onlyNonInstallation;
+    private string? _currentTabName;
+    private string? _searchText;
+    private bool _onlyAvailable;
     private PluginStatus? _selectedPluginStatus;
     private List<RemoteProductGroupDto> _productGroups;
     private RemoteProductGroupDto? _selectedProductGroup;
@@ -62,8 +62,8 @@ public class PluginListViewModel : BaseViewModel
 
     public List<ModifiableApplicationGroupId>? ApplicationGroupIds
     {
-        get => _applicationGroupId;
-        set => Set(ref _applicationGroupId, value, OnApplicationGroupIdsChanged);
+        get => _applicationGroupIds;
+        set => Set(ref _applicationGroupIds, value, OnApplicationGroupIdsChanged);
     }
 
     /// <summary>
@@ -97,20 +97,20 @@ public class PluginListViewModel : BaseViewModel
 
     public string? CurrentTabName
     {
-        get => _spaceUID;
-        set => Set(ref _spaceUID, value);
+        get => _currentTabName;
+        set => Set(ref _currentTabName, value);
     }
 
     public string? SearchText
     {
-        get => _name;
-        set => Set(ref _name, value, ApplyProductGroupFilter);
+        get => _searchText;
+        set => Set(ref _searchText, value, ApplyProductGroupFilter);
     }
 
     public bool OnlyAvailable
     {
-        get => _onlyNonInstallation;
-        set => Set(ref _onlyNonInstallation, value, ApplyProductGroupFilter);
+        get => _onlyAvailable;
+        set => Set(ref _onlyAvailable, value, ApplyProductGroupFilter);
     }
 
     public PluginStatus? SelectedPluginStatus
