@@ -279,14 +279,14 @@ public class PluginListViewModel : BaseViewModel
         // section shows and IsExpanded is left alone.
         foreach (PluginProductGroupViewModel section in ProductGroupSections)
         {
-            var isAllSelected = SelectedProductGroup is null || section.Source.Id.Equals(SelectedProductGroup.Id);
+            var isSelectedGroup = SelectedProductGroup is null || section.Source.Id.Equals(SelectedProductGroup.Id);
             var containsVisiblePlugins = section.Plugins.Any(plugin => plugin.Visibility == Visibility.Visible);
-            section.IsSelected = SelectedProductGroup is not null && isAllSelected;
-            section.Visibility = isAllSelected && containsVisiblePlugins
+            section.IsSelected = SelectedProductGroup is not null && isSelectedGroup;
+            section.Visibility = isSelectedGroup && containsVisiblePlugins
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
-            if (SelectedProductGroup is not null && isAllSelected)
+            if (SelectedProductGroup is not null && isSelectedGroup)
             {
                 section.IsExpanded = true;
             }
