@@ -233,9 +233,9 @@ public class PluginInformationViewModel : BaseViewModel
     {
         // Numbers ending in 11–14 always take the genitive plural: 11, 112 and 214 all give
         // "дней", whereas 21 gives "день" and 22 gives "дня".
-        var module100 = days % 100;
+        var mod100 = days % 100;
 
-        if (module100 is >= 11 and <= 14)
+        if (mod100 is >= 11 and <= 14)
         {
             return "дней";
         }
