@@ -2,7 +2,6 @@ using TorleTix.NordeRo.Application.Desktop;
 using TorleTix.NordeRo.Application.Desktop.Updates;
 using TorleTix.NordeRo.Application.Plugins.Commands.CheckNewPlugins;
 using TorleTix.NordeRo.Application.Plugins.Repair;
-using TorleTix.NordeRo.Domain.Plugins;
 using TorleTix.UI.Commands;
 using TorleTix.UI.Common.Base;
 using TorleTix.UI.Helpers.Attributes;
@@ -246,7 +245,7 @@ public class SettingsViewModel : BaseViewModel
         // has been stored. If storing throws, no check is sent.
         if (AutomaticNewPluginInstallationEnabled)
         {
-            await _sender.Send(new CheckNewPluginsRequest((PluginId?)null));
+            await _sender.Send(new CheckNewPluginsRequest(null));
         }
     }
 
