@@ -42,14 +42,14 @@ public class LocalPluginRepository : ILocalPluginRepository
         await this.semaphore.WaitAsync(cancellationToken);
         try
         {
-            var datas = new List<LocalPluginDataDto>();
+            var records = new List<LocalPluginDataDto>();
             foreach (var id in ids)
             {
-                List<LocalPluginDataDto> data = await GetAsync(id, cancellationToken);
-                datas.AddRange(data);
+                List<LocalPluginDataDto> groupRecords = await GetAsync(id, cancellationToken);
+                records.AddRange(groupRecords);
             }
 
-            return datas;
+            return records;
         }
         finally
         {
@@ -74,8 +74,8 @@ public class LocalPluginRepository : ILocalPluginRepository
         {
             // Reading first also creates the group directory and an empty file when missing, so the
             // write below has a target directory.
-            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-            var localPluginDataDto = new LocalPluginDataDto
+            List<LocalPluginDataDto> records = await GetAsync(applicationGroupId, cancellationToken);
+            var newRecord = new LocalPluginDataDto
             {
                 Id = pluginId,
                 VersionId = pluginVersionId,
@@ -83,23 +83,23 @@ public class LocalPluginRepository : ILocalPluginRepository
                 InstalledFolders = installedFolders,
             };
         
-            LocalPluginDataDto? localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId);
-            if (localPluginDataDtoLocal == null)
+            LocalPluginDataDto? existingRecord = records.FirstOrDefault(local => local.Id == pluginId);
+            if (existingRecord == null)
             {
-                objects.Add(localPluginDataDto);
+                records.Add(newRecord);
             }
             else
             {
-                int index = objects.IndexOf(localPluginDataDtoLocal);
-                objects[index] = localPluginDataDto;
+                int index = records.IndexOf(existingRecord);
+                records[index] = newRecord;
             }
         
             string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string json = JsonSerializer.Serialize(records, this.serializerOptions);
 
             await File.WriteAllTextAsync(path, json, cancellationToken);
         
-            return localPluginDataDto;
+            return newRecord;
         }
         finally
         {
@@ -118,26 +118,26 @@ public class LocalPluginRepository : ILocalPluginRepository
         await this.semaphore.WaitAsync(cancellationToken);
         try
         {
-            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            List<LocalPluginDataDto> records = await GetAsync(applicationGroupId, cancellationToken);
             // First throws InvalidOperationException when the plugin has no entry, unlike
             // UpdateFilesAsync, which throws KeyNotFoundException.
-            LocalPluginDataDto localPluginDataDtoLocal = objects.First(local => local.Id == pluginId);
-            int index = objects.IndexOf(localPluginDataDtoLocal);
-            var localPluginDataDto = new LocalPluginDataDto
+            LocalPluginDataDto existingRecord = records.First(local => local.Id == pluginId);
+            int index = records.IndexOf(existingRecord);
+            var newRecord = new LocalPluginDataDto
             {
                 Id = pluginId,
                 VersionId = pluginVersionId,
                 InstalledFiles = installedFiles,
                 InstalledFolders = installedFolders,
             };
-            objects[index] = localPluginDataDto;
+            records[index] = newRecord;
         
             string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
         
-            return localPluginDataDto;
+            return newRecord;
         }
         finally
         {
@@ -158,27 +158,27 @@ public class LocalPluginRepository : ILocalPluginRepository
         await this.semaphore.WaitAsync(cancellationToken);
         try
         {
-            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
-            LocalPluginDataDto localPluginDataDtoLocal = objects.FirstOrDefault(local => local.Id == pluginId)
+            List<LocalPluginDataDto> records = await GetAsync(applicationGroupId, cancellationToken);
+            LocalPluginDataDto existingRecord = records.FirstOrDefault(local => local.Id == pluginId)
                                                         ?? throw new KeyNotFoundException(
                                                             $"Plugin '{pluginId}' is not installed for application group '{applicationGroupId}'.");
 
-            int index = objects.IndexOf(localPluginDataDtoLocal);
-            var localPluginDataDto = new LocalPluginDataDto
+            int index = records.IndexOf(existingRecord);
+            var newRecord = new LocalPluginDataDto
             {
                 Id = pluginId,
-                VersionId = localPluginDataDtoLocal.VersionId,
+                VersionId = existingRecord.VersionId,
                 InstalledFiles = installedFiles,
                 InstalledFolders = installedFolders,
             };
-            objects[index] = localPluginDataDto;
+            records[index] = newRecord;
         
             string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
         
-            return localPluginDataDto;
+            return newRecord;
         }
         finally
         {
@@ -193,12 +193,12 @@ public class LocalPluginRepository : ILocalPluginRepository
         await this.semaphore.WaitAsync(cancellationToken);
         try
         {
-            List<LocalPluginDataDto> objects = await GetAsync(applicationGroupId, cancellationToken);
+            List<LocalPluginDataDto> records = await GetAsync(applicationGroupId, cancellationToken);
             // Removing an absent plugin still rewrites the file unchanged.
-            objects.RemoveAll(x => x.Id == pluginId);
+            records.RemoveAll(x => x.Id == pluginId);
         
             string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
-            string json = JsonSerializer.Serialize(objects, this.serializerOptions);
+            string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
         }
@@ -239,8 +239,8 @@ public class LocalPluginRepository : ILocalPluginRepository
         try
         {
             string jsonString = await File.ReadAllTextAsync(filePath, cancellationToken);
-            var objects = JsonSerializer.Deserialize<List<LocalPluginDataDto>>(jsonString, this.serializerOptions);
-            return objects ?? new List<LocalPluginDataDto>();
+            var records = JsonSerializer.Deserialize<List<LocalPluginDataDto>>(jsonString, this.serializerOptions);
+            return records ?? new List<LocalPluginDataDto>();
         }
         catch (JsonException)
         {
