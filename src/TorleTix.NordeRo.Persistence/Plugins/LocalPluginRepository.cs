@@ -94,7 +94,7 @@ public class LocalPluginRepository : ILocalPluginRepository
                 records[index] = newRecord;
             }
         
-            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString(), FILE_NAME);
             string json = JsonSerializer.Serialize(records, this.serializerOptions);
 
             await File.WriteAllTextAsync(path, json, cancellationToken);
@@ -132,7 +132,7 @@ public class LocalPluginRepository : ILocalPluginRepository
             };
             records[index] = newRecord;
         
-            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString(), FILE_NAME);
             string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
@@ -173,7 +173,7 @@ public class LocalPluginRepository : ILocalPluginRepository
             };
             records[index] = newRecord;
         
-            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString(), FILE_NAME);
             string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
@@ -197,7 +197,7 @@ public class LocalPluginRepository : ILocalPluginRepository
             // Removing an absent plugin still rewrites the file unchanged.
             records.RemoveAll(x => x.Id == pluginId);
         
-            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString()!, Path.Combine(FILE_NAME));
+            string path = Path.Combine(this.appPaths.DataDirectory, applicationGroupId.ToString(), FILE_NAME);
             string json = JsonSerializer.Serialize(records, this.serializerOptions);
         
             await File.WriteAllTextAsync(path, json, cancellationToken);
