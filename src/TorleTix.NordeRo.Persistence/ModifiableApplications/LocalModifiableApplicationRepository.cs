@@ -20,13 +20,13 @@ public class LocalModifiableApplicationRepository : ILocalModifiableApplicationR
         _serializerOptions = serializerOptions;
     }
 
-    private string _fullPath => Path.Combine(_appPaths.DataDirectory, "modifiable_applications.dat");
+    private string FullPath => Path.Combine(_appPaths.DataDirectory, "modifiable_applications.dat");
 
     public async Task<IReadOnlyCollection<ModifiableApplication>> GetAsync(CancellationToken ct)
     {
         try
         {
-            var json = File.ReadAllText(_fullPath);
+            var json = File.ReadAllText(FullPath);
             // A file holding the JSON literal null deserializes to null, and that null is returned
             // as is.
             var items = JsonSerializer.Deserialize<List<ModifiableApplication>>(json, _serializerOptions);
@@ -43,6 +43,6 @@ public class LocalModifiableApplicationRepository : ILocalModifiableApplicationR
     public async Task SaveAsync(IEnumerable<ModifiableApplication> modifiableApplications, CancellationToken ct)
     {
         var json = JsonSerializer.Serialize(modifiableApplications, _serializerOptions);
-        await File.WriteAllTextAsync(_fullPath, json, ct).ConfigureAwait(false);
+        await File.WriteAllTextAsync(FullPath, json, ct).ConfigureAwait(false);
     }
 }
