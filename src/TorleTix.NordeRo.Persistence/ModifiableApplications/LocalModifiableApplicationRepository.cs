@@ -29,8 +29,7 @@ public class LocalModifiableApplicationRepository : ILocalModifiableApplicationR
             var json = File.ReadAllText(FullPath);
             // A file holding the JSON literal null deserializes to null, and that null is returned
             // as is.
-            var items = JsonSerializer.Deserialize<List<ModifiableApplication>>(json, _serializerOptions);
-            return items;
+            return JsonSerializer.Deserialize<List<ModifiableApplication>>(json, _serializerOptions);
         }
         catch (FileNotFoundException)
         {
