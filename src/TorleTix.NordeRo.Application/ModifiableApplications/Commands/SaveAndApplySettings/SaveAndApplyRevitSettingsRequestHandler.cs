@@ -1,4 +1,3 @@
-using TorleTix.NordeRo.Application.Common;
 using MediatR;
 
 namespace TorleTix.NordeRo.Application.ModifiableApplications.Commands.SaveAndApplySettings;
