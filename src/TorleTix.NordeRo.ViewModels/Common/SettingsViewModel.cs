@@ -1,5 +1,3 @@
-using TorleTix.NordeRo.Domain.Entities;
-
 namespace TorleTix.NordeRo.ViewModels.Common
 {
     /// <summary>
