@@ -15,13 +15,13 @@ internal sealed class GetRemoteModifiableApplicationsRequestHandler(
 
     public async Task<List<ModifiableApplication>> Handle(GetRemoteModifiableApplicationsRequest request, CancellationToken ct)
     {
-        // 1. Get remote data and local installed apps
+        // Get remote data and local installed apps
         List<ModifiableApplications.Dtos.RemoteModifiableApplicationDto> remoteDatas = await repository.GetAsync(ct)
             .ConfigureAwait(false);
         // Installed apps are sorted by name so that when several of them contain the same remote
         // name, the first one alphabetically is always chosen.
         List<ApplicationInfo> installedApps = [..installedAppReader.GetInstalledApps().OrderBy(static x => x.Name)];
-        // 2. Match remote data with installed apps
+        // Match remote data with installed apps
         var result = new List<ModifiableApplication>();
         foreach (ModifiableApplications.Dtos.RemoteModifiableApplicationDto remoteData in remoteDatas)
         {

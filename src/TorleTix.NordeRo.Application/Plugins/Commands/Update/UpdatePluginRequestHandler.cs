@@ -72,7 +72,7 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
         // blocked.
         await using IAsyncDisposable operation = await this.operationCoordinator.AcquireAsync(key, cancellationToken).ConfigureAwait(false);
 
-        // Step 1: Look up the previous installation record in Plugins. Needed to know what to clean up
+        // Look up the previous installation record in Plugins. Needed to know what to clean up
         // during the install swap, and to fail fast if the plugin isn't installed at all.
         var localPlugins = await this.localRepository.GetAsync(
             new List<ModifiableApplicationGroupId> { request.ApplicationGroupId },
@@ -92,12 +92,12 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
             throw new PluginVersionAlreadyInstalledException(request.PluginId, request.VersionId);
         }
 
-        // Step 2: Verify the target version exists in remote marketplace metadata.
+        // Verify the target version exists in remote marketplace metadata.
         PluginVersion pluginVersion = await this.remotePluginVersionRepository
             .GetAsync(request.PluginId, request.VersionId, cancellationToken)
             .ConfigureAwait(false);
 
-        // Notify before downloading. Download happens in Step 3 below.
+        // Notify before downloading.
         await this.publisher
             .Publish(
                 new PluginUpdatingNotification(key, request.VersionId, request.IsAutoUpdate),
@@ -106,7 +106,7 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
 
         try
         {
-            // Step 3: Download the new package into the shared store.
+            // Download the new package into the shared store.
             string newPackageDirectory = await this.downloadService.DownloadPluginAsync(
                     request.PluginId,
                     request.VersionId,
