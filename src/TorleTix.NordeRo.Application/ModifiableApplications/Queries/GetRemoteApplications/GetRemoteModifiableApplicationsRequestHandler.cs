@@ -16,19 +16,19 @@ internal sealed class GetRemoteModifiableApplicationsRequestHandler(
     public async Task<List<ModifiableApplication>> Handle(GetRemoteModifiableApplicationsRequest request, CancellationToken ct)
     {
         // Get remote data and local installed apps
-        List<ModifiableApplications.Dtos.RemoteModifiableApplicationDto> remoteDatas = await repository.GetAsync(ct)
+        List<ModifiableApplications.Dtos.RemoteModifiableApplicationDto> remoteApplications = await repository.GetAsync(ct)
             .ConfigureAwait(false);
         // Installed apps are sorted by name so that when several of them contain the same remote
         // name, the first one alphabetically is always chosen.
         List<ApplicationInfo> installedApps = [..installedAppReader.GetInstalledApps().OrderBy(static x => x.Name)];
         // Match remote data with installed apps
         var result = new List<ModifiableApplication>();
-        foreach (ModifiableApplications.Dtos.RemoteModifiableApplicationDto remoteData in remoteDatas)
+        foreach (ModifiableApplications.Dtos.RemoteModifiableApplicationDto remoteApplication in remoteApplications)
         {
             // Matching is a case-insensitive substring test, so a remote name like "Word" also
             // matches "WordPad"; only the first match is kept.
             ApplicationInfo? applicationInfo = installedApps.FirstOrDefault(
-                applicationInfo => applicationInfo.Name.Contains(remoteData.Name, StringComparison.OrdinalIgnoreCase));
+                applicationInfo => applicationInfo.Name.Contains(remoteApplication.Name, StringComparison.OrdinalIgnoreCase));
 
             // Remote entries with no installed match are dropped, so an empty list comes back when
             // nothing matches.
@@ -36,10 +36,10 @@ internal sealed class GetRemoteModifiableApplicationsRequestHandler(
             {
                 result.Add(new ModifiableApplication
                 {
-                    Id = remoteData.Id,
-                    Name = remoteData.Name,
+                    Id = remoteApplication.Id,
+                    Name = remoteApplication.Name,
                     Info = applicationInfo,
-                    PluginPath = remoteData.PluginPath
+                    PluginPath = remoteApplication.PluginPath
                 });
             }
         }
