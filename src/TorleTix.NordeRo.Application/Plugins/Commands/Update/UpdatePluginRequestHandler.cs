@@ -107,7 +107,7 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
         try
         {
             // Download the new package into the shared store.
-            string newPackageDirectory = await this.downloadService.DownloadPluginAsync(
+            string newPackageFile = await this.downloadService.DownloadPluginAsync(
                     request.PluginId,
                     request.VersionId,
                     cancellationToken);
@@ -121,7 +121,7 @@ internal sealed class UpdatePluginRequestHandler : IRequestHandler<UpdatePluginR
                 // a conflicting install finish later instead of failing, and the result's Status
                 // reports which happened.
                 InstallationResult installation = await this.installService.InstallAsync(
-                        newPackageDirectory,
+                        newPackageFile,
                         request.ApplicationGroupId,
                         request.PluginId,
                         request.VersionId,
