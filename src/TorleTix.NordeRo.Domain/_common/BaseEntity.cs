@@ -21,9 +21,9 @@ public abstract class BaseEntity<TId, TValue>
             return false;
         } // if
 
-        var o = (BaseEntity<TId, TValue>)obj;
+        var other = (BaseEntity<TId, TValue>)obj;
 
-        return Id.Equals(o.Id);
+        return Id.Equals(other.Id);
     } // Equals( object? )
 
     public override int GetHashCode()
