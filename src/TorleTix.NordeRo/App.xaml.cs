@@ -60,7 +60,7 @@ public partial class App : System.Windows.Application
             return;
         }
 
-        // Step 1: Authenticate via email sign-in if not already authenticated
+        // Authenticate via email sign-in if not already authenticated
         if (!await AuthenticateAsync())
         {
             Shutdown();
