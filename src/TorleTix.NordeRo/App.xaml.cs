@@ -87,7 +87,7 @@ public partial class App : System.Windows.Application
         hostWindow.Width = 1499;
 
         // Intercept the X button — hide instead of close so the app stays alive.
-        hostWindow.Closing += OnWindowOnClosing;
+        hostWindow.Closing += OnWindowClosing;
 
         MainWindow = hostWindow;
         hostWindow.Show();
@@ -170,7 +170,7 @@ public partial class App : System.Windows.Application
     /// Because close is always cancelled here, the window can only be hidden. Shutdown is the only
     /// way out.
     /// </summary>
-    private void OnWindowOnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+    private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
     {
         // Cancel close and hide to tray so background services keep running.
         e.Cancel = true;
