@@ -81,8 +81,7 @@ public partial class App : System.Windows.Application
         hostWindow.Title = "ХАБ";
         hostWindow.IsCloseDialogHostOnClickAway = true;
 
-        var version = typeof(App).Assembly.GetName().Version;
-        hostWindow.Version = version;
+        hostWindow.Version = typeof(App).Assembly.GetName().Version;
         hostWindow.Content = Host.Services.GetRequiredService<ShellViewModel>();
         hostWindow.Width = 1499;
 
