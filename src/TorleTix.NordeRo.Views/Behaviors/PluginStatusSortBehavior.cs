@@ -96,14 +96,14 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
         }
     }
 
-    private void SubscribeToPluginStatusChanges(IEnumerable? pluginDatas)
+    private void SubscribeToPluginStatusChanges(IEnumerable? items)
     {
-        if (pluginDatas is null)
+        if (items is null)
         {
             return;
         }
 
-        foreach (var item in pluginDatas)
+        foreach (var item in items)
         {
             if (item is not PluginCardViewModel { Plugin: { } plugin })
             {
@@ -138,14 +138,14 @@ public class PluginStatusSortBehavior : Behavior<ItemsControl>
         _collectionView = null;
     }
 
-    private void UnsubscribeFromPluginStatusChanges(IEnumerable? pluginDatas)
+    private void UnsubscribeFromPluginStatusChanges(IEnumerable? items)
     {
-        if (pluginDatas is null)
+        if (items is null)
         {
             return;
         }
 
-        foreach (var item in pluginDatas)
+        foreach (var item in items)
         {
             if (item is not PluginCardViewModel { Plugin: { } plugin })
             {
