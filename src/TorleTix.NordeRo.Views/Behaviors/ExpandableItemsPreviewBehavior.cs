@@ -32,7 +32,7 @@ public sealed class ExpandableItemsPreviewBehavior : Behavior<ItemsControl>
     /// Private animatable progress in the range 0 to 1; every change re-applies the layout so the
     /// animation drives height, fade, blur and opacity.
     /// </summary>
-    private static readonly DependencyProperty EXPANSION_PROGRESS_PROPERTY = DependencyProperty.Register(
+    private static readonly DependencyProperty ExpansionProgressProperty = DependencyProperty.Register(
         "ExpansionProgress",
         typeof(double),
         typeof(ExpandableItemsPreviewBehavior),
@@ -122,7 +122,7 @@ public sealed class ExpandableItemsPreviewBehavior : Behavior<ItemsControl>
         _isActive = true;
         // Starts at rest in the toggle's current state, so an already checked toggle shows
         // expanded without animating.
-        SetValue(EXPANSION_PROGRESS_PROPERTY, Toggle.IsChecked == true ? 1d : 0d);
+        SetValue(ExpansionProgressProperty, Toggle.IsChecked == true ? 1d : 0d);
         // LayoutUpdated keeps row positions current as items or sizes change; the setters below
         // only assign on change to avoid needless layout churn.
         AssociatedObject!.LayoutUpdated += OnLayoutUpdated;
@@ -138,7 +138,7 @@ public sealed class ExpandableItemsPreviewBehavior : Behavior<ItemsControl>
 
         _isActive = false;
         // Passing null removes the running animation so the base value takes over.
-        BeginAnimation(EXPANSION_PROGRESS_PROPERTY, null);
+        BeginAnimation(ExpansionProgressProperty, null);
         AssociatedObject!.LayoutUpdated -= OnLayoutUpdated;
 
         if (_activeToggle != null)
@@ -176,15 +176,15 @@ public sealed class ExpandableItemsPreviewBehavior : Behavior<ItemsControl>
 
     private void OnToggleChanged(object sender, RoutedEventArgs e)
     {
-        var fromProgress = (double)GetValue(EXPANSION_PROGRESS_PROPERTY);
+        var fromProgress = (double)GetValue(ExpansionProgressProperty);
         var toProgress = Toggle?.IsChecked == true ? 1d : 0d;
         // Sets the base value first; with FillBehavior.Stop the property lands on this value when
         // the 240 ms animation ends.
-        SetValue(EXPANSION_PROGRESS_PROPERTY, toProgress);
+        SetValue(ExpansionProgressProperty, toProgress);
 
         // Animating from the current value lets a reversed click continue smoothly from
         // mid-animation.
-        BeginAnimation(EXPANSION_PROGRESS_PROPERTY, new DoubleAnimation(
+        BeginAnimation(ExpansionProgressProperty, new DoubleAnimation(
             fromProgress,
             toProgress,
             TimeSpan.FromMilliseconds(240))
@@ -213,7 +213,7 @@ public sealed class ExpandableItemsPreviewBehavior : Behavior<ItemsControl>
         var previewItem = containers.Find(item => item.Top > firstRowTop + 1);
         var hasPreview = previewItem.Element != null;
         var isExpanded = Toggle.IsChecked == true;
-        var previewProgress = (double)GetValue(EXPANSION_PROGRESS_PROPERTY);
+        var previewProgress = (double)GetValue(ExpansionProgressProperty);
         // The preview row is cut off halfway down, minus a 12-unit allowance: a 60-high row at top
         // 50 gives 50 + 24 = 74.
         var previewBottom = hasPreview
