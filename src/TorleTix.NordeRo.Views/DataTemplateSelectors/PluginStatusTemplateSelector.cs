@@ -27,8 +27,8 @@ public class PluginStatusTemplateSelector : DataTemplateSelector
     public override DataTemplate SelectTemplate(object item, DependencyObject container)
     {
         // The pattern match also rejects a null item, so no null check is needed.
-        if (item is PluginStatus type)
-            switch (type)
+        if (item is PluginStatus status)
+            switch (status)
             {
                 case PluginStatus.System:
                     return System;
