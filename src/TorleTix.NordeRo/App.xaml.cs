@@ -60,7 +60,7 @@ public partial class App : System.Windows.Application
             return;
         }
 
-        // Step 1: Authenticate via email sign-in if not already authenticated
+        // Authenticate via email sign-in if not already authenticated
         if (!await AuthenticateAsync())
         {
             Shutdown();
@@ -81,13 +81,12 @@ public partial class App : System.Windows.Application
         hostWindow.Title = "ХАБ";
         hostWindow.IsCloseDialogHostOnClickAway = true;
 
-        var version = typeof(App).Assembly.GetName().Version;
-        hostWindow.Version = version;
+        hostWindow.Version = typeof(App).Assembly.GetName().Version;
         hostWindow.Content = Host.Services.GetRequiredService<ShellViewModel>();
         hostWindow.Width = 1499;
 
         // Intercept the X button — hide instead of close so the app stays alive.
-        hostWindow.Closing += OnWindowOnClosing;
+        hostWindow.Closing += OnWindowClosing;
 
         MainWindow = hostWindow;
         hostWindow.Show();
@@ -170,7 +169,7 @@ public partial class App : System.Windows.Application
     /// Because close is always cancelled here, the window can only be hidden. Shutdown is the only
     /// way out.
     /// </summary>
-    private void OnWindowOnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+    private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
     {
         // Cancel close and hide to tray so background services keep running.
         e.Cancel = true;
