@@ -53,7 +53,7 @@ public static class UserInteractionManager
 
     public static void ShowMessage(MessageArgs args)
     {
-        var d = new Dialog
+        var dialog = new Dialog
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Ok,
@@ -63,20 +63,20 @@ public static class UserInteractionManager
         // Only the builder-less overloads apply NoResize. Overloads that take a builder keep
         // whatever resize mode the caller set.
         var window = WindowBuilderFactory.Create()
-            .SetContent(d)
+            .SetContent(dialog)
             .SetResizeMode(System.Windows.ResizeMode.NoResize)
             .Build<MinimalWindow>();
 
         window.IsHideTopBar = true;
         // Any action closes the window. The message is fire-and-forget, so the action itself is
         // ignored.
-        d.ActionSelected += (_, _) => window.Close();
+        dialog.ActionSelected += (_, _) => window.Close();
         window.Show();
     }
 
     public static void ShowMessage(MessageArgs args, WindowBuilder builder)
     {
-        var d = new Dialog
+        var dialog = new Dialog
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Ok,
@@ -85,11 +85,11 @@ public static class UserInteractionManager
 
         // The caller's builder receives the dialog as content. Reusing a builder for a second
         // message replaces that content.
-        var window = builder.SetContent(d)
+        var window = builder.SetContent(dialog)
                             .Build<MinimalWindow>();
 
         window.IsHideTopBar = true;
-        d.ActionSelected += (_, _) => window.Close();
+        dialog.ActionSelected += (_, _) => window.Close();
         window.Show();
     }
 
@@ -101,7 +101,7 @@ public static class UserInteractionManager
 
     public static bool? ShowMessageDialog(MessageArgs args)
     {
-        var d = new Dialog
+        var dialog = new Dialog
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Ok,
@@ -110,12 +110,12 @@ public static class UserInteractionManager
         };
 
         var window = WindowBuilderFactory.Create()
-                                         .SetContent(d)
+                                         .SetContent(dialog)
                                          .SetResizeMode(System.Windows.ResizeMode.NoResize)
                                          .Build<MinimalWindow>();
 
         window.IsHideTopBar = true;
-        d.ActionSelected += (_, e) =>
+        dialog.ActionSelected += (_, e) =>
         {
             // Only Ok counts as true. Any other action closes the window with false.
             window.DialogResult = e.Action == ActionType.Ok;
@@ -128,7 +128,7 @@ public static class UserInteractionManager
 
     public static bool? ShowMessageDialog(MessageArgs args, WindowBuilder builder)
     {
-        var d = new Dialog
+        var dialog = new Dialog
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Ok,
@@ -136,11 +136,11 @@ public static class UserInteractionManager
             Margin = Constants.MarginConstants.Normal
         };
 
-        var window = builder.SetContent(d)
+        var window = builder.SetContent(dialog)
                             .Build<MinimalWindow>();
 
         window.IsHideTopBar = true;
-        d.ActionSelected += (_, e) =>
+        dialog.ActionSelected += (_, e) =>
         {
             window.DialogResult = e.Action == ActionType.Ok;
             window.Close();
@@ -159,12 +159,12 @@ public static class UserInteractionManager
 
     public static bool? ShowDialog(DialogArgs args, WindowBuilder builder)
     {
-        var d = DialogFactory.Create(args);
-        var window = builder.SetContent(d)
+        var dialog = DialogFactory.Create(args);
+        var window = builder.SetContent(dialog)
                             .Build<MinimalWindow>();
 
         window.IsHideTopBar = true;
-        d.ActionSelected += (_, actionSelectedArgs) =>
+        dialog.ActionSelected += (_, actionSelectedArgs) =>
         {
             // Ok and Yes give true, Cancel and No give false. Any other action keeps the current
             // result, so the dialog can close without overwriting it.
@@ -192,7 +192,7 @@ public static class UserInteractionManager
         // Stays null if the window closes without the callback below running. That is distinct
         // from false, which means No was chosen.
         var isConfirmed = (bool?)null;
-        var d = new DialogArgs
+        var dialogArgs = new DialogArgs
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Yes | ActionType.No,
@@ -203,7 +203,7 @@ public static class UserInteractionManager
 
         // ShowDialog blocks, so the callback has already run, or never will, by the time
         // isConfirmed is read.
-        ShowDialog(d);
+        ShowDialog(dialogArgs);
 
         return isConfirmed;
     }
@@ -211,7 +211,7 @@ public static class UserInteractionManager
     public static bool? ShowConfirmationDialog(MessageArgs args, WindowBuilder builder)
     {
         var isConfirmed = (bool?)null;
-        var d = new DialogArgs
+        var dialogArgs = new DialogArgs
         {
             Content = MessageFactory.Create(args),
             Action = ActionType.Yes | ActionType.No,
@@ -221,7 +221,7 @@ public static class UserInteractionManager
         };
 
         // The resize mode comes from the caller's builder here; NoResize is not forced.
-        ShowDialog(d, builder);
+        ShowDialog(dialogArgs, builder);
 
         return isConfirmed;
     }

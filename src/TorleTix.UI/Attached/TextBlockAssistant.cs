@@ -82,13 +82,13 @@ namespace TorleTix.UI.Attached
                             textBlock.Inlines.Add(new Run(text.Substring(lastIndex, startIndex - lastIndex)));
                         }
 
-                        var hightLightRun = new Run(text.Substring(startIndex, searchText.Length));
+                        var highlightRun = new Run(text.Substring(startIndex, searchText.Length));
                         {
                             // FindResource throws if no PrimaryHueLightBrush is reachable, and the
                             // cast needs the resource to be a SolidColorBrush.
-                            hightLightRun.Background = (SolidColorBrush)window.FindResource("PrimaryHueLightBrush");
+                            highlightRun.Background = (SolidColorBrush)window.FindResource("PrimaryHueLightBrush");
                         };
-                        textBlock.Inlines.Add(hightLightRun);
+                        textBlock.Inlines.Add(highlightRun);
 
                         lastIndex = startIndex + searchText.Length;
                         startIndex = text.IndexOf(searchText, lastIndex, StringComparison.OrdinalIgnoreCase);

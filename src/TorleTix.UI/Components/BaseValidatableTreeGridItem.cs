@@ -44,47 +44,47 @@ namespace TorleTix.UI.Components
                 ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
         }
 
-        protected bool Validate<T>(T value, string propertyName, params (Func<T, bool> isFail, string vResult)[] rules)
+        protected bool Validate<T>(T value, string propertyName, params (Func<T, bool> isFail, string message)[] rules)
         {
             Errors.Remove(propertyName);
 
             // All rules run, and the set drops duplicates when several failing rules share one
             // message.
-            var processResult = new HashSet<string>();
+            var messages = new HashSet<string>();
 
-            var vResult = true;
+            var isValid = true;
 
-            foreach (var (isFail, vMessage) in rules)
+            foreach (var (isFail, message) in rules)
             {
                 if (!isFail(value))
                     continue;
 
-                vResult = false;
+                isValid = false;
 
-                processResult.Add(vMessage);
+                messages.Add(message);
             }
 
-            if (processResult.Any())
-                Errors[propertyName] = processResult.ToList();
+            if (messages.Any())
+                Errors[propertyName] = messages.ToList();
 
             // Raised even when the property was valid before and still is.
             ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
 
-            return vResult;
+            return isValid;
         }
 
-        protected bool ValidateUntilFirstFailure<T>(T value, string propertyName, params (Func<T, bool> isFail, string vResult)[] rules)
+        protected bool ValidateUntilFirstFailure<T>(T value, string propertyName, params (Func<T, bool> isFail, string message)[] rules)
         {
             Errors.Remove(propertyName);
 
-            foreach (var (isFail, vMessage) in rules)
+            foreach (var (isFail, message) in rules)
             {
                 if (!isFail(value))
                     continue;
 
                 // Only the first failing rule's message is kept, and later rules are not
                 // evaluated.
-                Errors[propertyName] = [vMessage];
+                Errors[propertyName] = [message];
                 ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
 
                 return false;

@@ -288,8 +288,8 @@ public static partial class VisualTreeHelpers
         for (int i = 0; i < numVisuals; i++)
         {
             DependencyObject child = VisualTreeHelper.GetChild(obj, i);
-            if (child is T variable)
-                return variable;
+            if (child is T match)
+                return match;
 
             if (GetFirstVisualChild<T>(child) is { } targetChild)
                 return targetChild;
@@ -305,8 +305,8 @@ public static partial class VisualTreeHelpers
         for (int i = 0; i < numVisuals; i++)
         {
             var child = VisualTreeHelper.GetChild(parent, i);
-            if (child is T variable && (child as FrameworkElement)?.Name == childName)
-                return variable;
+            if (child is T match && (child as FrameworkElement)?.Name == childName)
+                return match;
 
             if (GetFirstVisualChild<T>(child, childName) is { } targetChild)
                 return targetChild;
@@ -425,10 +425,10 @@ public static partial class VisualTreeHelpers
         for (int idx = 0; idx < itemsControl.Items.Count; idx++)
         {
             // Items without a generated container return null here and are skipped.
-            var cVisual = itemsControl.ItemContainerGenerator.ContainerFromIndex(idx);
+            var container = itemsControl.ItemContainerGenerator.ContainerFromIndex(idx);
 
             // Collapsed, hidden or zero-height containers do not count as visible.
-            if (cVisual is FrameworkElement { IsVisible: true, ActualHeight: > 0 })
+            if (container is FrameworkElement { IsVisible: true, ActualHeight: > 0 })
                 return true;
         }
 

@@ -180,11 +180,11 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
     {
         // Reuses a Grid added by an earlier load, so that reloading does not wrap the presenter a
         // second time.
-        var parrentGrid = _itemsPresenter?.GetLogicalParent<Grid>(CONTENT_GRID_NAME);
-        parrentGrid ??= GetParent();
+        var parentGrid = _itemsPresenter?.GetLogicalParent<Grid>(CONTENT_GRID_NAME);
+        parentGrid ??= GetParent();
         // Returns early if the placeholder is already present, so a repeated Loaded never adds a
         // second one.
-        if (parrentGrid is null || parrentGrid.GetVisualChild<ContentPresenter>(CONTENT_NAME) is not null)
+        if (parentGrid is null || parentGrid.GetVisualChild<ContentPresenter>(CONTENT_NAME) is not null)
         {
             return;
         }
@@ -192,7 +192,7 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
         // A ZIndex of 1 draws the placeholder above the items, which stay at the default ZIndex of
         // 0.
         Panel.SetZIndex(_contentPresenter, 1);
-        parrentGrid.Children.Add(_contentPresenter);
+        parentGrid.Children.Add(_contentPresenter);
     }
 
     private Grid? GetParent()
