@@ -130,7 +130,7 @@ namespace TorleTix.UI.Attached
         public static readonly DependencyProperty SearchTextBoxProperty = DependencyProperty.RegisterAttached("SearchTextBox",
             typeof(TextBox),
             typeof(ItemsControlAssistant),
-            new PropertyMetadata(default(TextBox)!, OnFilteredItemsControlPropertyChanged));
+            new PropertyMetadata(default(TextBox)!, OnSearchTextBoxPropertyChanged));
 
         [AttachedPropertyBrowsableForType(typeof(ItemsControl))]
         public static TextBox GetSearchTextBox(DependencyObject obj) => (TextBox)obj.GetValue(SearchTextBoxProperty);
@@ -141,7 +141,7 @@ namespace TorleTix.UI.Attached
         /// Each change drops the old filter and builds a new one bound to the new TextBox, because
         /// the box is passed in through the constructor and cannot be swapped later.
         /// </summary>
-        private static void OnFilteredItemsControlPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnSearchTextBoxPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var behaviors = Interaction.GetBehaviors(d);
             // The match is on the exact type, so an instance of a derived type is not removed.
@@ -178,7 +178,7 @@ namespace TorleTix.UI.Attached
 
         /// <summary>
         /// A predicate set before the search box only takes effect when the box is set, through
-        /// OnFilteredItemsControlPropertyChanged.
+        /// OnSearchTextBoxPropertyChanged.
         /// </summary>
         private static void OnSearchPredicatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

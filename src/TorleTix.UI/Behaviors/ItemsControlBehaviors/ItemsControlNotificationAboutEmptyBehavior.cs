@@ -181,7 +181,7 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
         // Reuses a Grid added by an earlier load, so that reloading does not wrap the presenter a
         // second time.
         var parentGrid = _itemsPresenter?.GetLogicalParent<Grid>(CONTENT_GRID_NAME);
-        parentGrid ??= GetParent();
+        parentGrid ??= WrapItemsPresenterInGrid();
         // Returns early if the placeholder is already present, so a repeated Loaded never adds a
         // second one.
         if (parentGrid is null || parentGrid.GetVisualChild<ContentPresenter>(CONTENT_NAME) is not null)
@@ -195,7 +195,7 @@ public class ItemsControlNotificationAboutEmptyBehavior : Behavior<ItemsControl>
         parentGrid.Children.Add(_contentPresenter);
     }
 
-    private Grid? GetParent()
+    private Grid? WrapItemsPresenterInGrid()
     {
         var itemsPresenter = AssociatedObject.GetItemsPresenter();
         if (itemsPresenter is null)

@@ -24,7 +24,7 @@ public class ItemsControlSearchFilterBehavior : Behavior<ItemsControl>
     /// Shared by every instance. Reference equality with it tells the placeholder apart from the
     /// control's own template.
     /// </summary>
-    private static readonly ControlTemplate EMPTY_CONTROL_TEMPLATE = CreateEmptyDataTemplate();
+    private static readonly ControlTemplate EMPTY_CONTROL_TEMPLATE = CreateEmptyControlTemplate();
     private DependencyPropertyDescriptor _itemsSourceDescriptor;
     private readonly TextBox _textBox;
     private ControlTemplate? _defaultControlTemplate;
@@ -56,14 +56,14 @@ public class ItemsControlSearchFilterBehavior : Behavior<ItemsControl>
         _textBox = textBox;
     }
 
-    private static ControlTemplate CreateEmptyDataTemplate()
+    private static ControlTemplate CreateEmptyControlTemplate()
     {
-        var dataTemplateContent = new FrameworkElementFactory(typeof(TextBlock));
-        dataTemplateContent.SetValue(TextBlock.TextProperty, "*Ничего не найдено");
-        dataTemplateContent.SetValue(TextBlock.ForegroundProperty, Brushes.Gray);
-        dataTemplateContent.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
-        dataTemplateContent.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-        return new ControlTemplate() { VisualTree = dataTemplateContent };
+        var textBlockFactory = new FrameworkElementFactory(typeof(TextBlock));
+        textBlockFactory.SetValue(TextBlock.TextProperty, "*Ничего не найдено");
+        textBlockFactory.SetValue(TextBlock.ForegroundProperty, Brushes.Gray);
+        textBlockFactory.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
+        textBlockFactory.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+        return new ControlTemplate() { VisualTree = textBlockFactory };
     }
 
     protected override void OnAttached()
