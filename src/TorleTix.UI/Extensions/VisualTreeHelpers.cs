@@ -30,18 +30,13 @@ public static partial class VisualTreeHelpers
     /// <returns></returns>
     public static T? GetLogicalChild<T>(this DependencyObject dependencyObject)
     {
-        T? child = default;
-
         // Depth-first, pre-order: a match deep under an early child wins over a direct match in a
         // later sibling. Items that are not DependencyObjects, such as string content, are tested
         // against T but not searched below.
         foreach (var item in LogicalTreeHelper.GetChildren(dependencyObject))
         {
             if (item is T logical)
-            {
-                child = logical;
-                return child;
-            }
+                return logical;
 
             if (item is DependencyObject descendent && GetLogicalChild<T>(descendent) is { } targetChild)
                 return targetChild;
@@ -60,13 +55,11 @@ public static partial class VisualTreeHelpers
     public static T? GetLogicalChild<T>(this DependencyObject dependencyObject, string name)
         where T : FrameworkElement
     {
-        T? child = default;
-
         foreach (var item in LogicalTreeHelper.GetChildren(dependencyObject))
         {
             // An element of type T with a different name is not returned but is still searched
             // below.
-            child = item as T;
+            var child = item as T;
 
             if (child is not null && child.Name == name)
                 return child;

@@ -130,15 +130,13 @@ namespace TorleTix.UI.Common.Base
 			// The active window is tried first so the dialog opens over the window the user is
 			// working in; any BaseHostWindow is the fallback. A window that is active but not a
 			// BaseHostWindow also falls through to the fallback.
-			Window? window = WinApi.GetActiveWindow() as BaseHostWindow ?? WinApi.GetWindow<BaseHostWindow>();
+			BaseHostWindow? window = WinApi.GetActiveWindow() as BaseHostWindow ?? WinApi.GetWindow<BaseHostWindow>();
 			if (window is null)
 			{
 				throw new NullReferenceException("The window was not found");
 			}
 
-			// The cast cannot fail here, because both lookups above yield only BaseHostWindow
-			// instances or null.
-			await ShowDialogHost(content!, ((BaseHostWindow)window).DialogIdentifier);
+			await ShowDialogHost(content!, window.DialogIdentifier);
 		}
 
 		/// <summary>
@@ -256,7 +254,7 @@ namespace TorleTix.UI.Common.Base
 				throw new NullReferenceException("The window was not found");
 			}
 
-			CloseDialogHost(((BaseHostWindow)window).DialogIdentifier);
+			CloseDialogHost(window.DialogIdentifier);
 		}
 
 		/// <summary>
