@@ -41,7 +41,7 @@ public class ExceptionWindow : Base.BaseWindow
 
     #endregion
 
-    #region DevelopmentMethods
+    #region Constructors
 
     static ExceptionWindow()
     {
@@ -153,7 +153,7 @@ public class ExceptionWindow : Base.BaseWindow
 
     #endregion
 
-    #region EventsEvents
+    #region EventHandlers
 
     private void OnSendButtonClick(object sender, RoutedEventArgs e)
     {
