@@ -30,18 +30,13 @@ public static partial class VisualTreeHelpers
     /// <returns></returns>
     public static T? GetLogicalChild<T>(this DependencyObject dependencyObject)
     {
-        T? child = default;
-
         // Depth-first, pre-order: a match deep under an early child wins over a direct match in a
         // later sibling. Items that are not DependencyObjects, such as string content, are tested
         // against T but not searched below.
         foreach (var item in LogicalTreeHelper.GetChildren(dependencyObject))
         {
             if (item is T logical)
-            {
-                child = logical;
-                return child;
-            }
+                return logical;
 
             if (item is DependencyObject descendent && GetLogicalChild<T>(descendent) is { } targetChild)
                 return targetChild;
@@ -60,13 +55,11 @@ public static partial class VisualTreeHelpers
     public static T? GetLogicalChild<T>(this DependencyObject dependencyObject, string name)
         where T : FrameworkElement
     {
-        T? child = default;
-
         foreach (var item in LogicalTreeHelper.GetChildren(dependencyObject))
         {
             // An element of type T with a different name is not returned but is still searched
             // below.
-            child = item as T;
+            var child = item as T;
 
             if (child is not null && child.Name == name)
                 return child;
@@ -288,8 +281,8 @@ public static partial class VisualTreeHelpers
         for (int i = 0; i < numVisuals; i++)
         {
             DependencyObject child = VisualTreeHelper.GetChild(obj, i);
-            if (child is T variable)
-                return variable;
+            if (child is T match)
+                return match;
 
             if (GetFirstVisualChild<T>(child) is { } targetChild)
                 return targetChild;
@@ -305,8 +298,8 @@ public static partial class VisualTreeHelpers
         for (int i = 0; i < numVisuals; i++)
         {
             var child = VisualTreeHelper.GetChild(parent, i);
-            if (child is T variable && (child as FrameworkElement)?.Name == childName)
-                return variable;
+            if (child is T match && (child as FrameworkElement)?.Name == childName)
+                return match;
 
             if (GetFirstVisualChild<T>(child, childName) is { } targetChild)
                 return targetChild;
@@ -425,10 +418,10 @@ public static partial class VisualTreeHelpers
         for (int idx = 0; idx < itemsControl.Items.Count; idx++)
         {
             // Items without a generated container return null here and are skipped.
-            var cVisual = itemsControl.ItemContainerGenerator.ContainerFromIndex(idx);
+            var container = itemsControl.ItemContainerGenerator.ContainerFromIndex(idx);
 
             // Collapsed, hidden or zero-height containers do not count as visible.
-            if (cVisual is FrameworkElement { IsVisible: true, ActualHeight: > 0 })
+            if (container is FrameworkElement { IsVisible: true, ActualHeight: > 0 })
                 return true;
         }
 
