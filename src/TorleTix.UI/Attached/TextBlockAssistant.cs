@@ -82,11 +82,11 @@ namespace TorleTix.UI.Attached
                             textBlock.Inlines.Add(new Run(text.Substring(lastIndex, startIndex - lastIndex)));
                         }
 
-                        var highlightRun = new Run(text.Substring(startIndex, searchText.Length));
+                        var highlightRun = new Run(text.Substring(startIndex, searchText.Length))
                         {
                             // FindResource throws if no PrimaryHueLightBrush is reachable, and the
                             // cast needs the resource to be a SolidColorBrush.
-                            highlightRun.Background = (SolidColorBrush)window.FindResource("PrimaryHueLightBrush");
+                            Background = (SolidColorBrush)window.FindResource("PrimaryHueLightBrush")
                         };
                         textBlock.Inlines.Add(highlightRun);
 
