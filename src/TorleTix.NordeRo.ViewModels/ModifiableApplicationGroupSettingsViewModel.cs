@@ -140,7 +140,7 @@ namespace TorleTix.NordeRo.ViewModels
             // commands stay inert.
             if (!IsRevitGroup)
             {
-                Notifications.Enqueue(new Common.SettingsViewModel("Для этого приложения пока нет доступных настроек."));
+                Notifications.Enqueue(new SettingsMessage("Для этого приложения пока нет доступных настроек."));
                 return;
             }
             try
@@ -244,7 +244,7 @@ namespace TorleTix.NordeRo.ViewModels
             {
                 if (!await _mediator.Send(new LaunchApplicationRequest(application.Source.Info)))
                 {
-                    Notifications.Enqueue(new Common.SettingsViewModel($"Не удалось запустить «{application.Name}». Проверьте, что приложение установлено и доступно."));
+                    Notifications.Enqueue(new SettingsMessage($"Не удалось запустить «{application.Name}». Проверьте, что приложение установлено и доступно."));
                 }
             }
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace TorleTix.NordeRo.ViewModels
                     return;
                 }
                 await ReadCorporateProjects(path);
-                Notifications.Enqueue(new Common.SettingsViewModel($"Схема верна. Загружено проектов: {CorporateProjects.Count}. Выберите нужные и нажмите «Сохранить»."));
+                Notifications.Enqueue(new SettingsMessage($"Схема верна. Загружено проектов: {CorporateProjects.Count}. Выберите нужные и нажмите «Сохранить»."));
             }
             catch (Exception ex)
             {
@@ -318,7 +318,7 @@ namespace TorleTix.NordeRo.ViewModels
                     return;
                 }
                 await ReadCorporateIni(path);
-                Notifications.Enqueue(new Common.SettingsViewModel($"Схема верна. Загружено настроек: {CorporateIniEntries.Count}. Нажмите «Сохранить»."));
+                Notifications.Enqueue(new SettingsMessage($"Схема верна. Загружено настроек: {CorporateIniEntries.Count}. Нажмите «Сохранить»."));
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace TorleTix.NordeRo.ViewModels
                 if (IsRsnCorporate && _loadedRsnPath != RsnIniReferencePath)
                 {
                     await ReadCorporateProjects(RsnIniReferencePath.Trim());
-                    Notifications.Enqueue(new Common.SettingsViewModel("Файл проверен. Проверьте выбор проектов и нажмите «Сохранить» ещё раз."));
+                    Notifications.Enqueue(new SettingsMessage("Файл проверен. Проверьте выбор проектов и нажмите «Сохранить» ещё раз."));
                     return;
                 }
                 // Lists are copied with trimmed text, so later edits in the UI do not change the
@@ -385,7 +385,7 @@ namespace TorleTix.NordeRo.ViewModels
                 group.Applications.AddRange(_source.Applications);
                 await _mediator.Send(new SaveAndApplyRevitSettingsRequest(group));
                 _source.RevitSettings = settings;
-                Notifications.Enqueue(new Common.SettingsViewModel(IsIniConfigurationEnabled
+                Notifications.Enqueue(new SettingsMessage(IsIniConfigurationEnabled
                     ? "Настройки сохранены в AppData и применены."
                     : "Настройки сохранены в AppData. Применение отключено."));
             }
@@ -477,7 +477,7 @@ namespace TorleTix.NordeRo.ViewModels
                 FormatException or InvalidOperationException => exception.Message,
                 _ => message,
             };
-            Notifications.Enqueue(new Common.SettingsViewModel(displayMessage, exception.ToString()));
+            Notifications.Enqueue(new SettingsMessage(displayMessage, exception.ToString()));
         }
 
         private static RevitServerProject CloneProject(RevitServerProject project) => new()
