@@ -35,7 +35,7 @@ public class PluginListViewModel : BaseViewModel
     private Guid? _accessSessionId;
     private int _loadVersion;
     private List<ModifiableApplicationGroupId>? _applicationGroupIds;
-    private ObservableCollection<PluginCardViewModel>? _list;
+    private ObservableCollection<PluginCardViewModel>? _pluginCards;
     private string? _currentTabName;
     private string? _searchText;
     private bool _onlyAvailable;
@@ -89,10 +89,10 @@ public class PluginListViewModel : BaseViewModel
         }
     }
     
-    public ObservableCollection<PluginCardViewModel>? PluginDatas
+    public ObservableCollection<PluginCardViewModel>? PluginCards
     {
-        get => _list;
-        set => Set(ref _list, value);
+        get => _pluginCards;
+        set => Set(ref _pluginCards, value);
     }
 
     public string? CurrentTabName
@@ -152,21 +152,21 @@ public class PluginListViewModel : BaseViewModel
     [AutoAsyncRelayCommand]
     private async Task InstallAll()
     {
-        List<PluginViewModel> plugins = PluginDatas?.Select(card => card.Plugin).ToList() ?? [];
+        List<PluginViewModel> plugins = PluginCards?.Select(card => card.Plugin).ToList() ?? [];
         await ExecuteBulkOperation(plugins, plugin => plugin.InstallCommand);
     }
 
     [AutoAsyncRelayCommand]
     private async Task UpdateAll()
     {
-        List<PluginViewModel> plugins = PluginDatas?.Select(card => card.Plugin).ToList() ?? [];
+        List<PluginViewModel> plugins = PluginCards?.Select(card => card.Plugin).ToList() ?? [];
         await ExecuteBulkOperation(plugins, plugin => plugin.UpdateCommand);
     }
 
     [AutoAsyncRelayCommand]
     private async Task ReinstallAll()
     {
-        List<PluginViewModel> plugins = PluginDatas?.Select(card => card.Plugin).ToList() ?? [];
+        List<PluginViewModel> plugins = PluginCards?.Select(card => card.Plugin).ToList() ?? [];
         await ExecuteBulkOperation(plugins, plugin => plugin.ReinstallCommand);
     }
 
@@ -175,7 +175,7 @@ public class PluginListViewModel : BaseViewModel
     {
         // Only removable plugins are counted, so the count in the confirmation matches what will
         // actually be removed; with none, no dialog is shown.
-        List<PluginViewModel> plugins = PluginDatas?
+        List<PluginViewModel> plugins = PluginCards?
             .Select(card => card.Plugin)
             .Where(plugin => plugin.RemoveCommand.CanExecute(null))
             .ToList() ?? [];
@@ -254,12 +254,12 @@ public class PluginListViewModel : BaseViewModel
     {
         IReadOnlyCollection<PluginId>? selectedPluginIds = SelectedProductGroup?.PluginIds;
         var isAllGroupsSelected = SelectedProductGroup is null;
-        if (PluginDatas is null)
+        if (PluginCards is null)
         {
             return;
         }
 
-        foreach (PluginCardViewModel item in PluginDatas)
+        foreach (PluginCardViewModel item in PluginCards)
         {
             var isSelectedGroup = isAllGroupsSelected || (selectedPluginIds?.Contains(item.Plugin.Id) ?? false);
             var isSearchMatched = string.IsNullOrWhiteSpace(SearchText)
@@ -338,7 +338,7 @@ public class PluginListViewModel : BaseViewModel
         IReadOnlyList<RemoteProductGroupDto> productGroups = current.ProductGroups;
         // Remembering the session lets ApplyProductAccess ignore snapshots from another session.
         _accessSessionId = current.SessionId;
-        PluginDatas = plugins
+        PluginCards = plugins
             .Select(pluginData =>
             {
                 var plugin = _serviceProvider.GetRequiredService<PluginViewModel>();
@@ -354,7 +354,7 @@ public class PluginListViewModel : BaseViewModel
             })
             .ToObservableCollection();
 
-        // Sections are built from the new PluginDatas, so they must be created after it is
+        // Sections are built from the new PluginCards, so they must be created after it is
         // assigned. Groups with no plugins in the list are dropped, so ProductGroups lists only
         // groups that have a visible section.
         ProductGroupSections = productGroups
@@ -362,7 +362,7 @@ public class PluginListViewModel : BaseViewModel
             .Select(productGroup => ActivatorUtilities.CreateInstance<PluginProductGroupViewModel>(
                 _serviceProvider,
                 productGroup,
-                PluginDatas.Where(card => productGroup.PluginIds.Contains(card.Plugin.Id)).ToObservableCollection()))
+                PluginCards.Where(card => productGroup.PluginIds.Contains(card.Plugin.Id)).ToObservableCollection()))
             .Where(section => section.Plugins.Count > 0)
             .ToObservableCollection();
         ProductGroups = ProductGroupSections.Select(section => section.Source).ToList();
@@ -374,7 +374,7 @@ public class PluginListViewModel : BaseViewModel
 
     public void ApplyProductAccess(ProductAccessSnapshot snapshot)
     {
-        if (_accessSessionId != snapshot.SessionId || PluginDatas is null)
+        if (_accessSessionId != snapshot.SessionId || PluginCards is null)
         {
             return;
         }
@@ -385,7 +385,7 @@ public class PluginListViewModel : BaseViewModel
             section => section.Source.Id,
             section => section.IsExpanded);
 
-        foreach (PluginCardViewModel card in PluginDatas)
+        foreach (PluginCardViewModel card in PluginCards)
         {
             card.Plugin.SetProductGroups(
                 snapshot.ProductGroups.Where(group => group.PluginIds.Contains(card.Plugin.Id)));
@@ -426,7 +426,7 @@ public class PluginListViewModel : BaseViewModel
     /// </summary>
     public PluginViewModel? UpdateLastAvailableVersion(PluginId pluginId, PluginVersion version)
     {
-        PluginViewModel? plugin = PluginDatas?.FirstOrDefault(x => x.Plugin.Id == pluginId)?.Plugin;
+        PluginViewModel? plugin = PluginCards?.FirstOrDefault(x => x.Plugin.Id == pluginId)?.Plugin;
         if (plugin is null)
         {
             return null;
@@ -447,7 +447,7 @@ public class PluginListViewModel : BaseViewModel
     /// </summary>
     public void MarkPluginInstallationAsBroken(PluginInstallationKey key)
     {
-        PluginViewModel? plugin = PluginDatas?
+        PluginViewModel? plugin = PluginCards?
             .FirstOrDefault(x => x.Plugin.Id == key.PluginId && x.Plugin.ApplicationGroupId == key.ApplicationGroupId)?
             .Plugin;
         if (plugin is null)
@@ -461,7 +461,7 @@ public class PluginListViewModel : BaseViewModel
     
     public void RefreshPluginInstallationState(PluginInstallationKey key)
     {
-        PluginViewModel? plugin = PluginDatas?
+        PluginViewModel? plugin = PluginCards?
             .FirstOrDefault(x => x.Plugin.Id == key.PluginId && x.Plugin.ApplicationGroupId == key.ApplicationGroupId)?
             .Plugin;
         if (plugin is null)
@@ -475,7 +475,7 @@ public class PluginListViewModel : BaseViewModel
     
     public void RestorePluginInstallationIntegrity(PluginInstallationKey key)
     {
-        PluginViewModel? plugin = PluginDatas?
+        PluginViewModel? plugin = PluginCards?
             .FirstOrDefault(x => x.Plugin.Id == key.PluginId && x.Plugin.ApplicationGroupId == key.ApplicationGroupId)?
             .Plugin;
         if (plugin is null)
@@ -493,7 +493,7 @@ public class PluginListViewModel : BaseViewModel
     /// </summary>
     public void SetPluginOperationInProgress(PluginInstallationKey key, bool isBusy)
     {
-        PluginViewModel? plugin = PluginDatas?
+        PluginViewModel? plugin = PluginCards?
             .FirstOrDefault(x => x.Plugin.Id == key.PluginId && x.Plugin.ApplicationGroupId == key.ApplicationGroupId)?
             .Plugin;
 
